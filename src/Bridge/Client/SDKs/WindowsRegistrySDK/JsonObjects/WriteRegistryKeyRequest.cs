@@ -1,0 +1,35 @@
+using Newtonsoft.Json;
+using System;
+using Ixvevo.Bridge.Client.Error;
+using Ixvevo.Bridge.Client.SDKs.WindowsRegistrySDK.Enums;
+using Ixvevo.Bridge.Client.Utils;
+using Ixvevo.Bridge.Logging;
+using System.Diagnostics.Tracing;
+
+namespace Ixvevo.Bridge.Client.SDKs.WindowsRegistrySDK.JsonObjects
+{
+    /// <summary>
+    /// Request body for creating a key; a null or empty path throws.
+    /// </summary>
+    public sealed class WriteRegistryKeyRequest
+    {
+        [JsonProperty(PropertyName = RegistrySDKConstants.KeyPathJsonName)]
+        public string KeyPath { get; set; }
+
+        /// <summary>
+        ///  WriteRegistryKey Request object constructor
+        /// </summary>
+        /// <param name="inKeyPath">full key path</param>
+        public WriteRegistryKeyRequest(string inKeyPath)
+        {
+            string methodName = "WriteRegistryKeyRequest";
+            UtilHelper utilHelper = new UtilHelper(SystemInformationEventSource.Log, WindowsRegistryServiceErrors.ErrorMessages);
+            if (string.IsNullOrEmpty(inKeyPath))
+            {
+                ArgumentNullException argNullExp = new ArgumentNullException(nameof(KeyPath));
+                throw utilHelper.GenerateException(methodName, argNullExp.Message, argNullExp, 0, EventLevel.Warning);
+            }
+            this.KeyPath = inKeyPath;
+        }
+    }
+}

@@ -1,0 +1,27 @@
+using Ixvevo.PrintScanDoctor.Issues.Utils;
+using Ixvevo.PrintScanDoctor.Enums;
+
+namespace Ixvevo.PrintScanDoctor.Issues.Shared
+{
+    /// <summary>
+    /// Holds one printer's identifying and address details. Every property can be set, and none is
+    /// filled in by this class.
+    /// </summary>
+    internal class Device
+    {
+        internal string ModelName { get; set; }
+        internal string FullName { get; set; }
+        internal string SerialNumber { get; set; }
+        internal string ProductNumber { get; set; }
+        internal string IpAddress { get; set; }
+        internal string Ipv6Address { get; set; }
+        internal string Ipv4Address { get; set; }
+        internal string HostName { get; set; }
+        internal string MdnsHostName { get; set; }
+        internal string ContainerId { get; set; }
+        internal uint VendorId { get; set; }
+        internal uint ProductId { get; set; }
+        internal string VidPidString { get; set; }
+        internal DeviceConnectionType ConnectionType { get; set; }
+    }
+}
