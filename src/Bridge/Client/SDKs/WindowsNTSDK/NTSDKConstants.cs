@@ -1,4 +1,3 @@
-using Ixvevo.Bridge.Client.SDKs.CommonSDK;
 using Ixvevo.Bridge.Client.SDKs.WindowsNTSDK.Enums;
 
 namespace Ixvevo.Bridge.Client.SDKs.WindowsNTSDK
