@@ -1,0 +1,57 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
+
+namespace Example
+{
+    /// <summary>
+    /// Calls one public method of PrintScanDoctor, named on the command line, and prints its result
+    /// as JSON: dotnet run --project examples/Example -- &lt;method&gt; [arguments…]. Arguments are
+    /// converted to the parameter types: enum names for enums, JSON for request objects.
+    /// </summary>
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            if (args.Length == 0)
+            {
+                Console.Error.WriteLine("usage: Example <PrintScanDoctor method> [arguments…]");
+                return 2;
+            }
+            Ixvevo.PrintScanDoctor.PrintScanDoctor doctor = new Ixvevo.PrintScanDoctor.PrintScanDoctor();
+            doctor.Initialize(false, "example");
+
+            string[] arguments = args.Skip(1).ToArray();
+            MethodInfo method = typeof(Ixvevo.PrintScanDoctor.PrintScanDoctor).GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static)
+                .FirstOrDefault(m => m.Name == args[0] && m.GetParameters().Count(p => !p.IsOptional) <= arguments.Length && m.GetParameters().Length >= arguments.Length);
+            if (method == null)
+            {
+                Console.Error.WriteLine($"no public method {args[0]} takes {arguments.Length} argument(s)");
+                return 2;
+            }
+            object[] values = method.GetParameters().Select((parameter, i) => i < arguments.Length ? Convert(arguments[i], parameter.ParameterType) : parameter.DefaultValue).ToArray();
+            object result = method.Invoke(method.IsStatic ? null : doctor, values);
+            Console.WriteLine(JsonConvert.SerializeObject(result, Formatting.Indented, new StringEnumConverter()));
+            return 0;
+        }
+
+        private static object Convert(string argument, Type type)
+        {
+            if (type == typeof(string))
+            {
+                return argument;
+            }
+            if (type.IsEnum)
+            {
+                return Enum.Parse(type, argument, true);
+            }
+            if (type.IsPrimitive)
+            {
+                return System.Convert.ChangeType(argument, type);
+            }
+            return JsonConvert.DeserializeObject(argument, type, new StringEnumConverter());
+        }
+    }
+}
