@@ -2,14 +2,7 @@ using System;
 using System.Security.Cryptography.X509Certificates;
 using System.Xml.Serialization;
 using Ixvevo.PrintScanDoctor.Issues;
-using Ixvevo.PrintScanDoctor.Issues.DataTypes;
-using Ixvevo.PrintScanDoctor.Issues.Recover;
-using Ixvevo.PrintScanDoctor.Issues.Repair;
-using Ixvevo.PrintScanDoctor.IssuesV1.Collections;
-using Ixvevo.PrintScanDoctor.Logging;
-using Ixvevo.PrintScanDoctor.Logging.Log;
 using Newtonsoft.Json;
-using Ixvevo.PrintScanDoctor.RecoverAppDataTypes;
 using Ixvevo.Bridge.Client.SDKs.PsdrSDK.Enums;
 using Ixvevo.PrintScanDoctor.Issues.Utils;
 

@@ -1,6 +1,5 @@
 using System;
 using Ixvevo.PrintScanDoctor.Issues;
-using Ixvevo.Network.CoreCommLib.Http.Comm;
 using Ixvevo.PrintScanDoctor.Issues.Utils;
 using Newtonsoft.Json;
 using Ixvevo.Bridge.Client.SDKs.PsdrSDK.Enums;
@@ -124,7 +123,7 @@ namespace Ixvevo.PrintScanDoctor.Enums
         /// </summary>
         internal void UpdateResponse(TaskState state, string message)
         {
-            if (state == TaskState.Unknown)
+            if (state == TaskState.UnKnown)
             {
                 Result = PsdrHPSATaskStatusResult.TaskUnKnown;
                 Message = message;
@@ -250,6 +249,27 @@ namespace Ixvevo.PrintScanDoctor.Enums
     /// </summary>
     internal class PrintQueueInfo
     {
+        /// <summary>
+        /// Bits of the spooler's printer status (the Win32 PRINTER_STATUS_* values).
+        /// </summary>
+        internal enum PrintPrinterStatus
+        {
+            PRINTER_STATUS_PAUSED = 0x1,
+            PRINTER_STATUS_ERROR = 0x2,
+            PRINTER_STATUS_PENDING_DELETION = 0x4,
+            PRINTER_STATUS_PAPER_JAM = 0x8,
+            PRINTER_STATUS_PAPER_OUT = 0x10,
+            PRINTER_STATUS_PAPER_PROBLEM = 0x40,
+            PRINTER_STATUS_OUTPUT_BIN_FULL = 0x800,
+            PRINTER_STATUS_NOT_AVAILABLE = 0x1000,
+            PRINTER_STATUS_NO_TONER = 0x40000,
+            PRINTER_STATUS_PAGE_PUNT = 0x80000,
+            PRINTER_STATUS_USER_INTERVENTION = 0x100000,
+            PRINTER_STATUS_OUT_OF_MEMORY = 0x200000,
+            PRINTER_STATUS_DOOR_OPEN = 0x400000,
+            PRINTER_STATUS_SERVER_UNKNOWN = 0x800000
+        }
+
         internal Int32 jobsCount, status, attributes;
         internal string PrinterName, driverName, portName, roamQueuePortName, printerOfflineFixPortName;
         internal String diagonoseAndFixSuccessInfo;

@@ -1,12 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Ixvevo.Bridge.Client.Services;
 using Ixvevo.Bridge.Client.SDKs.PsdrSDK.Enums;
 using Ixvevo.PrintScanDoctor.Issues;
 using Ixvevo.PrintScanDoctor.Issues.Utils;
-using Ixvevo.PrintScanDoctor.Model;
-using Ixvevo.PrintScanDoctor.Model.DetectedProblems;
 using Ixvevo.PrintScanDoctor.Issues.Shared;
 
 namespace Ixvevo.PrintScanDoctor.Enums

@@ -9,7 +9,6 @@ using Windows.Devices.Usb;
 using System.IO;
 using Windows.Storage.Streams;
 using Windows.Web.Http;
-using AppDataLayer;
 
 namespace Ixvevo.PrintScanDoctor.Helpers
 {

@@ -8,7 +8,6 @@ using Ixvevo.PrintScanDoctor.Issues;
 using Ixvevo.PrintScanDoctor.Issues.Shared;
 using Ixvevo.PrintScanDoctor.Issues.Utils;
 using Windows.Web.Http;
-using Ixvevo.PrintScanDoctor.Issues.IssuesLibrary.scanpath;
 
 namespace Ixvevo.PrintScanDoctor.Helpers
 {

@@ -1,5 +1,3 @@
-using Ixvevo.PrintScanDoctor.Communication;
-using Ixvevo.PrintScanDoctor.Data;
 using Ixvevo.PrintScanDoctor.Enums;
 using Ixvevo.PrintScanDoctor.Issues.Common;
 using Ixvevo.PrintScanDoctor.Issues.Utils;

@@ -1,4 +1,3 @@
-using Ixvevo.PrintScanDoctor.Communication;
 using Ixvevo.PrintScanDoctor.Enums;
 using Ixvevo.PrintScanDoctor.Issues.Utils;
 using Newtonsoft.Json;

@@ -1,5 +1,4 @@
 using Ixvevo.PrintScanDoctor.Enums;
-using Ixvevo.PrintScanDoctor.Issues.JobDataCollector;
 using Ixvevo.PrintScanDoctor.Issues.Shared;
 using Ixvevo.PrintScanDoctor.Issues.Utils;
 using System;

@@ -217,7 +217,7 @@ namespace Ixvevo.PrintScanDoctor.Issues.Print
                         fixInfo.Result = FixResult.FailedAutoFixNotSupported;
                         break;
                     }
-                    if (actionInfo.Status == FixActionStatus.Failed)
+                    if (actionInfo.Status == FixActionStatus.FAILURE)
                     {
                         fixInfo.Result = FixResult.Failed;
                         break;

@@ -1,7 +1,6 @@
 using Ixvevo.PrintScanDoctor.Enums;
 using Ixvevo.PrintScanDoctor.Helpers;
 using Ixvevo.PrintScanDoctor.Issues.Shared;
-using Ixvevo.PrintScanDoctor.AutomatedTools;
 using Ixvevo.PrintScanDoctor.SharedLibrary.Data_Providers;
 using System;
 using System.Collections;
@@ -12,7 +11,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Windows.Devices.Enumeration;
 using Windows.Devices.Enumeration.Pnp;
-using Ixvevo.PrintScanDoctor.Common.Utils;
 
 namespace Ixvevo.PrintScanDoctor.Issues.Utils
 {
@@ -762,7 +760,7 @@ namespace Ixvevo.PrintScanDoctor.Issues.Utils
             return internalError;
         }
 
-        internal static string GetInternalErrorString(Exception ex, string internalErrorKey)
+        internal static string GetInternalErrorString(Exception ex, string internalErrorKey = "internalErrorDescription")
         {
             LoggerUtil.LogEntry();
             string internalError = "";

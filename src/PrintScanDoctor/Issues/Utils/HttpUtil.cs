@@ -391,10 +391,10 @@ namespace Ixvevo.PrintScanDoctor.Issues.Utils
 
             IOServiceHelper ioHelper = new IOServiceHelper(deviceInput, out uioResult);
             productInformation = null;
-            if (ioHelper != null && uioResult.Status == UIOResponse.ResponseStatus.Sucess)
+            if (ioHelper != null && uioResult.Status == UIOResponse.ResponseStatus.SUCCESS)
             {
                 uioResult = ioHelper.GetProductInformation(out productInformation);
-                if (uioResult.Status == UIOResponse.ResponseStatus.Sucess && productInformation != null)
+                if (uioResult.Status == UIOResponse.ResponseStatus.SUCCESS && productInformation != null)
                 {
                     LoggerUtil.LogInfo("Device SerialNumebr = " + productInformation["SerialNumber"]);
                     LoggerUtil.LogInfo("Device ProductNumebr = " + productInformation["ProductNumber"]);

@@ -87,7 +87,7 @@ namespace Ixvevo.PrintScanDoctor.Issues.Utils
             if (diagnosticData.PrintQueueData.PortName.ToLower().StartsWith("usb"))
             {
                 DeviceDiscoveryUtil discoveryUtil = new DeviceDiscoveryUtil();
-                HP_Device printerDevice = discoveryUtil.DiscoverMatchingUsbDevice(diagnosticData);
+                Device printerDevice = discoveryUtil.DiscoverMatchingUsbDevice(diagnosticData);
                 if (printerDevice != null)
                 {
                     deviceReachable = true;

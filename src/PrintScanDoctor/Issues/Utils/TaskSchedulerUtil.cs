@@ -1,7 +1,4 @@
-using Ixvevo.PrintScanDoctor.Def;
 using Ixvevo.PrintScanDoctor.Enums;
-using Ixvevo.PrintScanDoctor.RestJsonAPI.RestAPIConstants;
-using Ixvevo.PrintScanDoctor.RestJsonAPI.RestAPIHelper;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;

@@ -1151,7 +1151,7 @@ namespace Ixvevo.PrintScanDoctor.Issues.Utils
             return isPingPassed;
         }
 
-        internal static string GetIPV6Address(string ipv4Address, string ipv6Address)
+        internal static string GetIPV6Address(string ipv4Address, string ipv6Address = null)
         {
             string ipAddress = string.Empty;
             try

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Xml.Linq;
 using System.Collections.Generic;
 using System.Text;
+using Ixvevo.PrintScanDoctor.Issues.Common;
 
 namespace Ixvevo.PrintScanDoctor.Issues.Utils
 {
