@@ -99,7 +99,7 @@ namespace Ixvevo.WsdDiscovery.Facades
             _stopDiscovery = false;
             // Posts the Probe directly to the device's discovery endpoint over HTTP instead of
             // multicasting.
-            Url = "http://" + address + "/StableWSDiscoveryEndpoint/schemas-xmlsoap-org_ws_2005_04_discovery";
+            Url = "http://" + (address.AddressFamily == AddressFamily.InterNetworkV6 ? "[" + address + "]" : address.ToString()) + "/StableWSDiscoveryEndpoint/schemas-xmlsoap-org_ws_2005_04_discovery";
             var env = CreateProbe();
             try
             {
@@ -251,7 +251,7 @@ namespace Ixvevo.WsdDiscovery.Facades
                 };
                 timer.Tick += timerCallback;
                 timer.Tag = timerCallback;
-                timer.Start();
+                if (timeout != TimeSpan.Zero) timer.Start();
                 _timerList.Add(timer);
 
                 Started?.Invoke(this, (EventArgs)null);

@@ -191,6 +191,7 @@ namespace Ixvevo.WsdDiscovery.Facades {
                                                         // are used.
                                                         ModelName = string.Format(tm.ModelName[0].Value);
                                                         Manufacturer = string.Format(tm.Manufacturer[0].Value);
+                                                        ProductNumber = tm.ModelNumber;
                                                     }
                                                 }
                                                 else if (dlist.Dialect == "http://schemas.xmlsoap.org/ws/2006/02/devprof/Relationship")

@@ -1,0 +1,142 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Threading.Tasks;
+using Ixvevo.WsdDiscovery.Facades;
+using Ixvevo.WsdDiscovery.Interfaces;
+using Stubs.Network;
+using Xunit;
+
+namespace PrintScanDoctor.Tests
+{
+    /// <summary>
+    /// Runs the printer stand-in in-process on a temp working copy of stubs/network.json.
+    /// </summary>
+    public class NetworkFixture : IDisposable
+    {
+        private readonly NetworkStandIn _standIn;
+
+        public NetworkFixture()
+        {
+            string root = AppContext.BaseDirectory;
+            while (!File.Exists(Path.Combine(root, "PrintScanDoctor.sln")))
+            {
+                root = Path.GetDirectoryName(root);
+            }
+            FilePath = Path.Combine(Path.GetTempPath(), "psdr-network-" + Guid.NewGuid().ToString("N") + ".json");
+            File.Copy(Path.Combine(root, "stubs", "network.json"), FilePath);
+            Printers = NetworkFile.Load(FilePath).Printers;
+            _standIn = new NetworkStandIn(FilePath);
+            _standIn.Start();
+        }
+
+        public string FilePath { get; }
+
+        public List<NetworkPrinter> Printers { get; }
+
+        public void Dispose()
+        {
+            _standIn.Stop();
+            File.Delete(FilePath);
+        }
+    }
+
+    public class WsdDiscoveryTests : IClassFixture<NetworkFixture>
+    {
+        private static readonly TimeSpan Timeout = TimeSpan.FromSeconds(1);
+        private readonly NetworkFixture _network;
+
+        public WsdDiscoveryTests(NetworkFixture network)
+        {
+            _network = network;
+        }
+
+        private void AssertIsPrinter(NetworkPrinter printer, IWsdDiscoveredDevice device)
+        {
+            Assert.NotNull(device);
+            Assert.Equal(printer.EndpointId, device.Id);
+            Assert.Equal(printer.Manufacturer, device.Manufacturer);
+            Assert.Equal("HP " + printer.Model, device.ModelName);
+            Assert.Equal(printer.SerialNumber, device.SerialNumber);
+            Assert.Equal(printer.Address, device.Address);
+        }
+
+        [Fact]
+        public async Task Start_ReceivesEveryPrinterThenStops()
+        {
+            var server = new WsdDiscoveryServer(new WsdApiHelper());
+            var found = new ConcurrentDictionary<string, IWsdDiscoveredDevice>();
+            var stopped = new TaskCompletionSource<int>(TaskCreationOptions.RunContinuationsAsynchronously);
+            bool sent = false;
+            server.Received += (sender, args) => found[args.Device.Id] = args.Device;
+            // Start itself raises Stopped once the probes are sent; the one that counts comes at the time-out.
+            server.Stopped += (sender, args) => { if (sent) stopped.TrySetResult(found.Count); };
+
+            Assert.True(await server.Start(Timeout));
+            sent = true;
+
+            Assert.Equal(_network.Printers.Count, await stopped.Task.WaitAsync(TimeSpan.FromSeconds(5)));
+            foreach (NetworkPrinter printer in _network.Printers)
+            {
+                AssertIsPrinter(printer, found[printer.EndpointId]);
+            }
+        }
+
+        [Fact]
+        public async Task Start_WithZeroTimeout_RunsUntilStop()
+        {
+            var server = new WsdDiscoveryServer(new WsdApiHelper());
+            var found = new ConcurrentDictionary<string, bool>();
+            server.Received += (sender, args) => found[args.Device.Id] = true;
+
+            Assert.True(await server.Start(TimeSpan.Zero));
+            for (int i = 0; i < 300 && found.Count < _network.Printers.Count; i++)
+            {
+                await Task.Delay(10);
+            }
+            server.Stop();
+
+            Assert.Equal(_network.Printers.Count, found.Count);
+        }
+
+        [Fact]
+        public async Task SearchByAddress_FindsThePrinterAtItsAddress()
+        {
+            var server = new WsdDiscoveryServer(new WsdApiHelper());
+            NetworkPrinter printer = _network.Printers[1];
+
+            AssertIsPrinter(printer, await server.SearchByAddress(IPAddress.Parse(printer.Address), Timeout));
+            AssertIsPrinter(printer, await server.SearchByAddress(IPAddress.Parse(printer.Ipv6), Timeout));
+            Assert.Null(await server.SearchByAddress(IPAddress.Parse("127.0.0.9"), Timeout));
+        }
+
+        [Fact]
+        public async Task SearchById_FindsThePrinterByEndpointId()
+        {
+            NetworkPrinter printer = _network.Printers[0];
+
+            AssertIsPrinter(printer, await new WsdDiscoveryServer(new WsdApiHelper()).SearchById(printer.EndpointId, Timeout));
+            Assert.Null(await new WsdDiscoveryServer(new WsdApiHelper()).SearchById("urn:uuid:" + Guid.NewGuid(), Timeout));
+        }
+
+        [Fact]
+        public async Task GetMetadata_ReadsTheDeviceMetadata()
+        {
+            NetworkPrinter printer = _network.Printers[0];
+            var device = new WsdTransferDevice(new WsdApiHelper());
+
+            Assert.True(await device.GetMetadata(printer.EndpointId, WsdResponder.XAddr(printer)));
+
+            Assert.Equal(printer.FriendlyName, device.FriendlyName);
+            Assert.Equal(printer.Model, device.ModelName);
+            Assert.Equal(printer.Manufacturer, device.Manufacturer);
+            Assert.Equal(printer.SerialNumber, device.SerialNumber);
+            Assert.Equal(printer.ProductNumber, device.ProductNumber);
+            Assert.Equal(printer.FirmwareVersion, device.FirmwareVersion);
+            Assert.Single(device.Endpoints);
+        }
+    }
+}
