@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Net;
 using System.Threading.Tasks;
@@ -12,44 +11,13 @@ using Xunit;
 
 namespace PrintScanDoctor.Tests
 {
-    /// <summary>
-    /// Runs the printer stand-in in-process on a temp working copy of stubs/network.json.
-    /// </summary>
-    public class NetworkFixture : IDisposable
-    {
-        private readonly NetworkStandIn _standIn;
-
-        public NetworkFixture()
-        {
-            string root = AppContext.BaseDirectory;
-            while (!File.Exists(Path.Combine(root, "PrintScanDoctor.sln")))
-            {
-                root = Path.GetDirectoryName(root);
-            }
-            FilePath = Path.Combine(Path.GetTempPath(), "psdr-network-" + Guid.NewGuid().ToString("N") + ".json");
-            File.Copy(Path.Combine(root, "stubs", "network.json"), FilePath);
-            Printers = NetworkFile.Load(FilePath).Printers;
-            _standIn = new NetworkStandIn(FilePath);
-            _standIn.Start();
-        }
-
-        public string FilePath { get; }
-
-        public List<NetworkPrinter> Printers { get; }
-
-        public void Dispose()
-        {
-            _standIn.Stop();
-            File.Delete(FilePath);
-        }
-    }
-
-    public class WsdDiscoveryTests : IClassFixture<NetworkFixture>
+    [Collection("stand-ins")]
+    public class WsdDiscoveryTests
     {
         private static readonly TimeSpan Timeout = TimeSpan.FromSeconds(1);
-        private readonly NetworkFixture _network;
+        private readonly StandIns _network;
 
-        public WsdDiscoveryTests(NetworkFixture network)
+        public WsdDiscoveryTests(StandIns network)
         {
             _network = network;
         }
@@ -59,7 +27,7 @@ namespace PrintScanDoctor.Tests
             Assert.NotNull(device);
             Assert.Equal(printer.EndpointId, device.Id);
             Assert.Equal(printer.Manufacturer, device.Manufacturer);
-            Assert.Equal("HP " + printer.Model, device.ModelName);
+            Assert.Equal(printer.Model, device.ModelName);
             Assert.Equal(printer.SerialNumber, device.SerialNumber);
             Assert.Equal(printer.Address, device.Address);
         }
