@@ -57,7 +57,7 @@ namespace PrintScanDoctor.Tests
         public void EnableVerbosity_WritesEntryLinesOnlyWhenEnabled()
         {
             string logPath = Path.Combine(Path.GetTempPath(), "Ixvevo.PrintScanDoctor.log");
-            Func<int> entryLines = () => File.Exists(logPath) ? File.ReadLines(logPath).Count(line => line.Contains("GetInstalledPrintQueues") && line.Contains("Entry")) : 0;
+            Func<int> entryLines = () => File.Exists(logPath) ? File.ReadLines(logPath).Count(line => line.Contains(".GetInstalledPrintQueues: ") && line.Contains("Entry")) : 0;
             try
             {
                 Ixvevo.PrintScanDoctor.PrintScanDoctor.EnableVerbosity(false);
