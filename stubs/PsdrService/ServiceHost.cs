@@ -37,6 +37,10 @@ namespace PsdrService
         {
             machineFile = new MachineFile(machinePath);
             RegistryService.Register(this);
+            PrintService.Register(this);
+            TaskService.Register(this);
+            DeviceService.Register(this);
+            NTService.Register(this);
         }
 
         /// <summary>
@@ -126,10 +130,11 @@ namespace PsdrService
             }
             lock (commandLock)
             {
+                JObject machine = null;
+                bool changed = false;
                 try
                 {
-                    JObject machine = machineFile.Load();
-                    bool changed = false;
+                    machine = machineFile.Load();
                     JToken result = handler(machine, (string)call["request"], ref changed);
                     if (changed)
                     {
@@ -139,6 +144,11 @@ namespace PsdrService
                 }
                 catch (ServiceFault fault)
                 {
+                    // A code that reports success after a change (HpHsaSuccess) keeps the change.
+                    if (changed)
+                    {
+                        machineFile.Save(machine);
+                    }
                     return new JObject { ["errorCode"] = fault.Code, ["errorMessage"] = fault.Message };
                 }
                 catch (Exception e)
