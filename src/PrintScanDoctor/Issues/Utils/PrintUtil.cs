@@ -702,7 +702,7 @@ namespace Ixvevo.PrintScanDoctor.Issues.Utils
 
             // Not null-checked, as in GetPrinterDriverVersion. A null driver info throws to the
             // caller.
-            driverInfFilePath = GetPrinterDriverInfo(printQueueName).Value<string>("driverVersion");
+            driverInfFilePath = GetPrinterDriverInfo(printQueueName).Value<string>("infPath");
 
             LoggerUtil.LogExit(' ');
 
