@@ -3,14 +3,6 @@
 # namespace of their own, where only loopback exists and WS-Discovery multicast stays on it.
 set -euo pipefail
 cd "$(dirname "$0")/.."
-if ! command -v ip >/dev/null; then
-    apt-get update -qq && apt-get install -y -qq iproute2
-fi
 dotnet build PrintScanDoctor.sln -c Release
-ns="psdr-test-$$"
-ip netns add "$ns"
-trap 'ip netns del "$ns"' EXIT
-ip netns exec "$ns" ip link set lo up
-ip netns exec "$ns" ip link set lo multicast on
-ip netns exec "$ns" ip route add 224.0.0.0/4 dev lo
+source scripts/netns.sh
 ip netns exec "$ns" dotnet test tests/PrintScanDoctor.Tests/PrintScanDoctor.Tests.csproj -c Release --no-build "$@"
