@@ -11,7 +11,7 @@ namespace PrintScanDoctor.Tests
     [Collection("stand-ins")]
     public class WindowsRegistryHelperTests
     {
-        private const string PsdrKey = @"HKEY_LOCAL_MACHINE\SOFTWARE\HP\HP Print Scan Doctor";
+        private const string PsdrKey = @"HKEY_LOCAL_MACHINE\SOFTWARE\Ixvevo\PrintScanDoctor";
         private readonly StandIns standIns;
 
         public WindowsRegistryHelperTests(StandIns standIns)
@@ -23,7 +23,7 @@ namespace PrintScanDoctor.Tests
         [Fact]
         public async Task CheckKeyPathExists_TellsListedAndMissingKeysApart()
         {
-            Assert.True(await WindowsRegistryHelper.CheckKeyPathExistsAsync(@"HKEY_LOCAL_MACHINE\SOFTWARE\HP"));
+            Assert.True(await WindowsRegistryHelper.CheckKeyPathExistsAsync(@"HKEY_LOCAL_MACHINE\SOFTWARE\Ixvevo"));
             Assert.False(await WindowsRegistryHelper.CheckKeyPathExistsAsync(PsdrKey + @"\Missing"));
         }
 
@@ -61,9 +61,9 @@ namespace PrintScanDoctor.Tests
         [Fact]
         public async Task ReadRegistrySubKeys_ReturnsTheDirectSubKeys()
         {
-            Dictionary<string, object> subKeys = await WindowsRegistryHelper.ReadRegistrySubKeysAsync(@"HKEY_LOCAL_MACHINE\SOFTWARE\HP");
+            Dictionary<string, object> subKeys = await WindowsRegistryHelper.ReadRegistrySubKeysAsync(@"HKEY_LOCAL_MACHINE\SOFTWARE\Ixvevo");
 
-            Assert.Equal(new[] { "HP Print Scan Doctor" }, subKeys.Keys);
+            Assert.Equal(new[] { "PrintScanDoctor" }, subKeys.Keys);
         }
 
         [Fact]
