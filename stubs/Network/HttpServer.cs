@@ -1,9 +1,13 @@
-// Stands in for: a printer's embedded web server: HTTP/1.1 on one address and port, one request per connection.
+// Stands in for: a printer's embedded web server: HTTP/1.1 on one address and port, plain or over TLS, one request
+// per connection; or, for a USB printer, requests answered in order on one connection.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
+using System.Net.Security;
 using System.Net.Sockets;
+using System.Security.Authentication;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading.Tasks;
 
@@ -31,12 +35,20 @@ namespace Stubs.Network
     {
         private readonly TcpListener _listener;
         private readonly Func<HttpRequest, HttpReply> _handler;
+        private readonly X509Certificate2 _certificate;
+        private readonly bool _keepAlive;
 
-        public HttpServer(IPEndPoint endPoint, Func<HttpRequest, HttpReply> handler)
+        /// <summary>
+        /// With a certificate the server speaks HTTPS; with keepAlive it answers every request of a
+        /// connection until the client closes it.
+        /// </summary>
+        public HttpServer(IPEndPoint endPoint, Func<HttpRequest, HttpReply> handler, X509Certificate2 certificate = null, bool keepAlive = false)
         {
             _listener = new TcpListener(endPoint);
             _listener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
             _handler = handler;
+            _certificate = certificate;
+            _keepAlive = keepAlive;
         }
 
         public void Start()
@@ -71,32 +83,46 @@ namespace Stubs.Network
         private void Serve(TcpClient client)
         {
             using (client)
-            using (NetworkStream stream = client.GetStream())
             {
-                HttpRequest request;
+                Stream stream = client.GetStream();
                 try
                 {
-                    request = Read(stream);
+                    if (_certificate != null)
+                    {
+                        var tls = new SslStream(stream);
+                        stream = tls;
+                        tls.AuthenticateAsServer(_certificate);
+                    }
+                    do
+                    {
+                        HttpRequest request = Read(stream);
+                        HttpReply reply;
+                        try
+                        {
+                            reply = _handler(request);
+                        }
+                        catch (Exception)
+                        {
+                            reply = new HttpReply { Status = 500 };
+                        }
+                        string head = "HTTP/1.1 " + reply.Status + " " + (HttpStatusCode)reply.Status + "\r\n"
+                            + (reply.ContentType == null ? "" : "Content-Type: " + reply.ContentType + "\r\n")
+                            + "Content-Length: " + reply.Body.Length + (_keepAlive ? "" : "\r\nConnection: close") + "\r\n\r\n";
+                        // Head and body go in one write, so a reader that stops at a pause gets the whole reply.
+                        var bytes = new List<byte>(Encoding.ASCII.GetBytes(head));
+                        bytes.AddRange(reply.Body);
+                        stream.Write(bytes.ToArray(), 0, bytes.Count);
+                    }
+                    while (_keepAlive);
                 }
-                catch (IOException)
+                catch (Exception e) when (e is IOException || e is AuthenticationException)
                 {
-                    return;
+                    // The client closed the connection or refused the certificate.
                 }
-                HttpReply reply;
-                try
+                finally
                 {
-                    reply = _handler(request);
+                    stream.Dispose();
                 }
-                catch (Exception)
-                {
-                    reply = new HttpReply { Status = 500 };
-                }
-                string head = "HTTP/1.1 " + reply.Status + " " + (HttpStatusCode)reply.Status + "\r\n"
-                    + (reply.ContentType == null ? "" : "Content-Type: " + reply.ContentType + "\r\n")
-                    + "Content-Length: " + reply.Body.Length + "\r\nConnection: close\r\n\r\n";
-                byte[] headBytes = Encoding.ASCII.GetBytes(head);
-                stream.Write(headBytes, 0, headBytes.Length);
-                stream.Write(reply.Body, 0, reply.Body.Length);
             }
         }
 

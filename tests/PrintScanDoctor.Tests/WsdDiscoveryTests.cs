@@ -46,8 +46,8 @@ namespace PrintScanDoctor.Tests
             Assert.True(await server.Start(Timeout));
             sent = true;
 
-            Assert.Equal(_network.Printers.Count, await stopped.Task.WaitAsync(TimeSpan.FromSeconds(5)));
-            foreach (NetworkPrinter printer in _network.Printers)
+            Assert.Equal(_network.Printers.Count(p => p.Address != null), await stopped.Task.WaitAsync(TimeSpan.FromSeconds(5)));
+            foreach (NetworkPrinter printer in _network.Printers.Where(p => p.Address != null))
             {
                 AssertIsPrinter(printer, found[printer.EndpointId]);
             }
@@ -61,13 +61,13 @@ namespace PrintScanDoctor.Tests
             server.Received += (sender, args) => found[args.Device.Id] = true;
 
             Assert.True(await server.Start(TimeSpan.Zero));
-            for (int i = 0; i < 300 && found.Count < _network.Printers.Count; i++)
+            for (int i = 0; i < 300 && found.Count < _network.Printers.Count(p => p.Address != null); i++)
             {
                 await Task.Delay(10);
             }
             server.Stop();
 
-            Assert.Equal(_network.Printers.Count, found.Count);
+            Assert.Equal(_network.Printers.Count(p => p.Address != null), found.Count);
         }
 
         [Fact]

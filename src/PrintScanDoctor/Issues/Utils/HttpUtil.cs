@@ -320,14 +320,15 @@ namespace Ixvevo.PrintScanDoctor.Issues.Utils
 
             Uri requestUri = new Uri(uri);
             HttpBaseProtocolFilter filter = new HttpBaseProtocolFilter();
+            HttpClientHandler handler = new HttpClientHandler();
             
             if (TryHttps(requestUri))
             {
-                ServicePointManager.ServerCertificateValidationCallback =
+                handler.ServerCertificateCustomValidationCallback =
                     (sender, certificate, chain, sslPolicyErrors) => true;
             }
 
-            HttpClient httpClient = new HttpClient();
+            HttpClient httpClient = new HttpClient(handler);
             HttpRequestHeaders headers = httpClient.DefaultRequestHeaders;
 
             HttpResponseMessage response = new HttpResponseMessage();
@@ -620,13 +621,14 @@ namespace Ixvevo.PrintScanDoctor.Issues.Utils
 
             try
             {
-                httpClient = new HttpClient();
+                HttpClientHandler handler = new HttpClientHandler();
+                httpClient = new HttpClient(handler);
                 httpClient.DefaultRequestHeaders.Accept.Clear();
 
                 if (!string.IsNullOrWhiteSpace(mediaType))
                 {
                     httpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue(mediaType));
-                    ServicePointManager.ServerCertificateValidationCallback +=
+                    handler.ServerCertificateCustomValidationCallback =
                         (sender, certificate, chain, sslPolicyErrors) => true;
                 }
                 LoggerUtil.LogInfo("Created HttpClient.");
