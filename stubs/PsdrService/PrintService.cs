@@ -34,6 +34,7 @@ namespace PsdrService
         private const string ComputerContainerId = "00000000-0000-0000-ffff-ffffffffffff";
         private const string ClassDriverName = "Microsoft IPP Class Driver";
         private const string LocalPortDescription = "Local Port";
+        private const string TcpIpPortDescription = "Standard TCP/IP Port";
         private const string DeviceProperties = "{A45C254E-DF1C-4EFD-8020-67D146A850E0},";
         private const string DriverProperties = "{A8B865DD-2E3D-4094-AD97-E593A70C75D6},";
 
@@ -186,8 +187,15 @@ namespace PsdrService
         {
             JObject request = JObject.Parse(requestJson);
             JObject queue = Queue(machine, request);
-            string portName = (string)Port(machine, (string)request[PsdrSDKConstants.PortNameJsonName])["portName"];
+            JObject port = Port(machine, (string)request[PsdrSDKConstants.PortNameJsonName]);
+            string portName = (string)port["portName"];
             queue["portName"] = portName;
+            if ((string)port["portDescription"] == TcpIpPortDescription)
+            {
+                // The service keeps the TCP/IP port it put the queue on (the printer-offline fix's
+                // port), which later diagnoses take as the queue's matching port.
+                queue["printerOfflineFixPortName"] = portName;
+            }
             SetValue(machine, PrintersKey + queue["name"], "Port", portName);
             changed = true;
             return true;
@@ -205,7 +213,7 @@ namespace PsdrService
             {
                 return false;
             }
-            List(machine, "ports").Add(new JObject { ["portName"] = portName, ["portDescription"] = "Standard TCP/IP Port", ["ipAddress"] = ipAddress });
+            List(machine, "ports").Add(new JObject { ["portName"] = portName, ["portDescription"] = TcpIpPortDescription, ["ipAddress"] = ipAddress });
             SetValue(machine, TcpIpPortsKey + portName, "HostName", ipAddress);
             changed = true;
             return true;
