@@ -6,7 +6,9 @@ set -euo pipefail
 cd "$(dirname "$0")/.."
 dotnet build PrintScanDoctor.sln -c Release -v q -nologo >/dev/null
 source scripts/netns.sh
-mkdir -p .run
+# A temp folder of its own (.run/tmp): the service pipe, the log and the telemetry outbox live there.
+mkdir -p .run/tmp
+export TMPDIR="$PWD/.run/tmp"
 [ -e .run/machine.json ] || cp stubs/machine.json .run/machine.json
 [ -e .run/network.json ] || cp stubs/network.json .run/network.json
 export PSDR_MACHINE="$PWD/.run/machine.json" PSDR_NETWORK="$PWD/.run/network.json"

@@ -5,4 +5,6 @@ set -euo pipefail
 cd "$(dirname "$0")/.."
 dotnet build PrintScanDoctor.sln -c Release
 source scripts/netns.sh
+# A temp folder of its own: the service pipe, the log and the telemetry outbox live there.
+export TMPDIR="$(mktemp -d)"
 ip netns exec "$ns" dotnet test tests/PrintScanDoctor.Tests/PrintScanDoctor.Tests.csproj -c Release --no-build "$@"
