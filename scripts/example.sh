@@ -6,6 +6,7 @@ set -euo pipefail
 cd "$(dirname "$0")/.."
 dotnet build PrintScanDoctor.sln -c Release -v q -nologo >/dev/null
 source scripts/netns.sh
+source scripts/site.sh
 mkdir -p .run
 [ -e .run/machine.json ] || cp stubs/machine.json .run/machine.json
 [ -e .run/network.json ] || cp stubs/network.json .run/network.json

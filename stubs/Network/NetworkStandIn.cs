@@ -7,19 +7,23 @@ namespace Stubs.Network
     public class NetworkStandIn
     {
         private readonly WsdResponder _wsd;
+        private readonly DownloadSite _site;
 
         public NetworkStandIn(string networkFilePath)
         {
             _wsd = new WsdResponder(networkFilePath);
+            _site = new DownloadSite(networkFilePath);
         }
 
         public void Start()
         {
+            _site.Start();
             _wsd.Start();
         }
 
         public void Stop()
         {
+            _site.Stop();
             _wsd.Stop();
         }
     }

@@ -152,9 +152,13 @@ namespace Ixvevo.PrintScanDoctor.Helpers
             }
             catch (Exception ex)
             {
+                // A fault the response maps to a result of its own (such as an invalid package
+                // structure) names the failure; any other keeps the result of the step that failed.
+                PsdrInstallDXPResult stepResult = response.Result;
+                response.UpdateResponse(ex);
                 if (response.Result == PsdrInstallDXPResult.FailedInternalError)
                 {
-                    response.UpdateResponse(ex);
+                    response.Result = stepResult;
                 }
             }
             finally
