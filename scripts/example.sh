@@ -6,6 +6,7 @@ set -euo pipefail
 cd "$(dirname "$0")/.."
 dotnet build PrintScanDoctor.sln -c Release -v q -nologo >/dev/null
 source scripts/netns.sh
+source scripts/site.sh
 # A temp folder of its own (.run/tmp): the service pipe, the log and the telemetry outbox live there.
 mkdir -p .run/tmp
 export TMPDIR="$PWD/.run/tmp"

@@ -17,15 +17,18 @@ namespace Stubs.Network
         private readonly string _path;
         private readonly WsdResponder _wsd;
         private readonly List<HttpServer> _servers = new List<HttpServer>();
+        private readonly DownloadSite _site;
 
         public NetworkStandIn(string networkFilePath)
         {
             _path = networkFilePath;
             _wsd = new WsdResponder(networkFilePath);
+            _site = new DownloadSite(networkFilePath);
         }
 
         public void Start()
         {
+            _site.Start();
             _wsd.Start();
             foreach (NetworkPrinter printer in NetworkFile.Load(_path).Printers)
             {
@@ -53,6 +56,7 @@ namespace Stubs.Network
 
         public void Stop()
         {
+            _site.Stop();
             _wsd.Stop();
             foreach (HttpServer server in _servers)
             {
