@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using Newtonsoft.Json;
@@ -9,7 +10,9 @@ namespace Example
     /// <summary>
     /// Calls one public method of PrintScanDoctor, named on the command line, and prints its result
     /// as JSON: dotnet run --project examples/Example -- &lt;method&gt; [arguments…]. Arguments are
-    /// converted to the parameter types: enum names for enums, JSON for request objects.
+    /// converted to the parameter types: enum names for enums, JSON for request objects. An out
+    /// parameter takes the placeholder argument "-" and is printed beside the result. With
+    /// PSDR_TELEMETRY_ID set, telemetry is opted in under that app instance id.
     /// </summary>
     public static class Program
     {
@@ -21,7 +24,8 @@ namespace Example
                 return 2;
             }
             Ixvevo.PrintScanDoctor.PrintScanDoctor doctor = new Ixvevo.PrintScanDoctor.PrintScanDoctor();
-            doctor.Initialize(false, "example");
+            string telemetryId = Environment.GetEnvironmentVariable("PSDR_TELEMETRY_ID");
+            doctor.Initialize(!string.IsNullOrEmpty(telemetryId), telemetryId ?? "example");
 
             string[] arguments = args.Skip(1).ToArray();
             MethodInfo method = typeof(Ixvevo.PrintScanDoctor.PrintScanDoctor).GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static)
@@ -31,8 +35,17 @@ namespace Example
                 Console.Error.WriteLine($"no public method {args[0]} takes {arguments.Length} argument(s)");
                 return 2;
             }
-            object[] values = method.GetParameters().Select((parameter, i) => i < arguments.Length ? Convert(arguments[i], parameter.ParameterType) : parameter.DefaultValue).ToArray();
+            object[] values = method.GetParameters().Select((parameter, i) => parameter.IsOut ? null : i < arguments.Length ? Convert(arguments[i], parameter.ParameterType) : parameter.DefaultValue).ToArray();
             object result = method.Invoke(method.IsStatic ? null : doctor, values);
+            if (method.GetParameters().Any(p => p.IsOut))
+            {
+                Dictionary<string, object> withOut = new Dictionary<string, object> { ["result"] = result };
+                foreach (ParameterInfo parameter in method.GetParameters().Where(p => p.IsOut))
+                {
+                    withOut[parameter.Name] = values[parameter.Position];
+                }
+                result = withOut;
+            }
             Console.WriteLine(JsonConvert.SerializeObject(result, Formatting.Indented, new StringEnumConverter()));
             return 0;
         }

@@ -219,7 +219,8 @@ namespace Ixvevo.PrintScanDoctor
         }
 
         /// <summary>
-        /// Returns null when the helper throws, for example on JSON that cannot be parsed.
+        /// Returns null when the helper throws, for example on a null taskList; JSON that cannot be
+        /// parsed gives one InternalError entry with an empty task name.
         /// </summary>
         public List<PsdrCreateOrUpdateTaskResponse> CreateOrUpdateScheduledTask(string taskArrayJson)
         {
