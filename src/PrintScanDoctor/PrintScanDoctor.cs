@@ -219,8 +219,7 @@ namespace Ixvevo.PrintScanDoctor
         }
 
         /// <summary>
-        /// Returns null when the helper throws, for example on a null taskList; JSON that cannot be
-        /// parsed gives one InternalError entry with an empty task name.
+        /// Returns null when the helper throws, for example on JSON that cannot be parsed.
         /// </summary>
         public List<PsdrCreateOrUpdateTaskResponse> CreateOrUpdateScheduledTask(string taskArrayJson)
         {
