@@ -24,17 +24,36 @@ namespace Example
             doctor.Initialize(false, "example");
 
             string[] arguments = args.Skip(1).ToArray();
+            // Of overloads such as CheckDeviceSupportsLedm(string) and (uint), the first the arguments convert to,
+            // typed parameters before strings: "7447" is a USB product id, "127.0.0.2" an address.
+            object[] values = null;
             MethodInfo method = typeof(Ixvevo.PrintScanDoctor.PrintScanDoctor).GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static)
-                .FirstOrDefault(m => m.Name == args[0] && m.GetParameters().Count(p => !p.IsOptional) <= arguments.Length && m.GetParameters().Length >= arguments.Length);
+                .Where(m => m.Name == args[0] && m.GetParameters().Count(p => !p.IsOptional) <= arguments.Length && m.GetParameters().Length >= arguments.Length)
+                .OrderBy(m => m.GetParameters().Count(p => p.ParameterType == typeof(string)))
+                .FirstOrDefault(m => (values = TryConvert(m, arguments)) != null);
             if (method == null)
             {
                 Console.Error.WriteLine($"no public method {args[0]} takes {arguments.Length} argument(s)");
                 return 2;
             }
-            object[] values = method.GetParameters().Select((parameter, i) => i < arguments.Length ? Convert(arguments[i], parameter.ParameterType) : parameter.DefaultValue).ToArray();
             object result = method.Invoke(method.IsStatic ? null : doctor, values);
             Console.WriteLine(JsonConvert.SerializeObject(result, Formatting.Indented, new StringEnumConverter()));
             return 0;
+        }
+
+        /// <summary>
+        /// The method's argument values, or null when an argument is no number of its parameter's type.
+        /// </summary>
+        private static object[] TryConvert(MethodInfo method, string[] arguments)
+        {
+            try
+            {
+                return method.GetParameters().Select((parameter, i) => i < arguments.Length ? Convert(arguments[i], parameter.ParameterType) : parameter.DefaultValue).ToArray();
+            }
+            catch (Exception e) when (e is FormatException || e is OverflowException)
+            {
+                return null;
+            }
         }
 
         private static object Convert(string argument, Type type)

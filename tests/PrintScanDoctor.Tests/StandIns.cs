@@ -54,6 +54,13 @@ namespace PrintScanDoctor.Tests
             File.WriteAllText(MachinePath, machine.ToString());
         }
 
+        public void EditNetwork(Action<JObject> edit)
+        {
+            JObject network = JObject.Parse(File.ReadAllText(NetworkPath));
+            edit(network);
+            File.WriteAllText(NetworkPath, network.ToString());
+        }
+
         public void StartService()
         {
             service = new ServiceHost(MachinePath);

@@ -483,6 +483,10 @@ namespace Ixvevo.PrintScanDoctor.Issues.Utils
                                 ledmSupport = DeviceLedmSupport.NONLEDM;
                             }
                         }
+                        else
+                        {
+                            ledmSupport = DeviceLedmSupport.NONLEDM;
+                        }
                     }
                 }
             }
