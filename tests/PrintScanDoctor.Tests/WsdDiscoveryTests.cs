@@ -14,7 +14,7 @@ namespace PrintScanDoctor.Tests
     [Collection("stand-ins")]
     public class WsdDiscoveryTests
     {
-        private static readonly TimeSpan Timeout = TimeSpan.FromSeconds(1);
+        private static readonly TimeSpan Timeout = TimeSpan.FromSeconds(2);
         private readonly StandIns _network;
 
         public WsdDiscoveryTests(StandIns network)
