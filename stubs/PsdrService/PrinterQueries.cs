@@ -1,6 +1,6 @@
 // Stand-in for the elevated service behind the RPC endpoint: its commands that ask a printer (part of
 // "PrintService"). Like the service, it reads the printer's LEDM pages over HTTPS, taking the
-// printer's own certificate, with a short time-out.
+// printer's own certificate, and waits for its answer as long as the library does.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -28,10 +28,7 @@ namespace PsdrService
         private static readonly HttpClient Http = new HttpClient(new HttpClientHandler
         {
             ServerCertificateCustomValidationCallback = (request, certificate, chain, errors) => true
-        })
-        {
-            Timeout = TimeSpan.FromSeconds(2)
-        };
+        });
 
         public static void AddCommands(Dictionary<uint, CommandHandler> commands)
         {
