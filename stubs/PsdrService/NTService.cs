@@ -16,6 +16,7 @@ namespace PsdrService
     public static class NTService
     {
         private const int Running = 4;
+        private const int Disabled = 4;
 
         public static void Register(ServiceHost host)
         {
@@ -44,7 +45,12 @@ namespace PsdrService
 
         private static JToken Start(JObject machine, string requestJson, ref bool changed)
         {
-            Service(machine, requestJson)["state"] = Running;
+            JObject service = Service(machine, requestJson);
+            if ((int)service["startupType"] == Disabled)
+            {
+                throw new ServiceFault(WindowsNTServiceErrors.InternalError, $"service {JObject.Parse(requestJson)[NTSDKConstants.ServiceNameJsonName]} is disabled");
+            }
+            service["state"] = Running;
             changed = true;
             return true;
         }

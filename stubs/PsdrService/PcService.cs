@@ -1,11 +1,8 @@
 // Stand-in for the elevated service behind the RPC endpoint: its commands about the PC itself (part
-// of "PrintService"), acting on the stand-in PC's "wifi", "apps", "wmi" and "serviceVersion", and
-// the FTP download.
+// of "PrintService"), acting on the stand-in PC's "wifi", "apps", "wmi" and "serviceVersion".
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Net;
 using System.Text.RegularExpressions;
 using Ixvevo.Bridge.Client.SDKs.PsdrSDK;
 using Ixvevo.Bridge.Client.SDKs.PsdrSDK.Enums;
@@ -29,7 +26,6 @@ namespace PsdrService
             commands[(uint)PrintCommands.GetNTServiceVersion] = (JObject machine, string requestJson, ref bool changed) => machine["serviceVersion"];
             commands[(uint)PrintCommands.IsAppInstalled] = IsAppInstalled;
             commands[(uint)PrintCommands.RetrieveSystemData] = GetWmiValue;
-            commands[(uint)PrintCommands.FtpFileDownload] = FtpDownload;
         }
 
         private static JObject ConnectedWifi(JObject machine)
@@ -84,22 +80,6 @@ namespace PsdrService
                 throw new ServiceFault(PsdrServiceErrors.InternalError, $"no {propertyName} in {wmiClass}");
             }
             return (string)value.Value;
-        }
-
-        private static JToken FtpDownload(JObject machine, string requestJson, ref bool changed)
-        {
-            JObject request = JObject.Parse(requestJson);
-#pragma warning disable SYSLIB0014
-            WebRequest ftp = WebRequest.Create((string)request[PsdrSDKConstants.FtpUrlJsonName]);
-#pragma warning restore SYSLIB0014
-            ftp.Method = WebRequestMethods.Ftp.DownloadFile;
-            using (WebResponse response = ftp.GetResponse())
-            using (Stream body = response.GetResponseStream())
-            using (FileStream file = File.Create((string)request[PsdrSDKConstants.SaveFileLocationJsonName]))
-            {
-                body.CopyTo(file);
-            }
-            return true;
         }
     }
 }

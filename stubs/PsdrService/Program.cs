@@ -1,5 +1,6 @@
 // Stand-in for the elevated service behind the RPC endpoint: the console program that serves it
-// until it is stopped. The stand-in PC file is named by PSDR_MACHINE.
+// until it is stopped. The stand-in PC file is named by PSDR_MACHINE; on a PC where the service is
+// uninstalled it doesn't start.
 using System;
 using System.Threading;
 
@@ -14,6 +15,11 @@ namespace PsdrService
             {
                 Console.Error.WriteLine("PSDR_MACHINE must name the stand-in PC file");
                 return 2;
+            }
+            if ((bool?)new MachineFile(machinePath).Load()["serviceUninstalled"] == true)
+            {
+                Console.WriteLine($"not listening: the service is uninstalled on {machinePath}");
+                return 1;
             }
             ServiceHost host = new ServiceHost(machinePath);
             host.Start();

@@ -20,7 +20,8 @@ namespace PsdrService
 
     /// <summary>
     /// The pipe server: one connection per call, one request line in, one reply line out. Commands
-    /// run one at a time, so each sees the PC as the previous one left it.
+    /// run one at a time, so each sees the PC as the previous one left it. Once a command leaves the
+    /// service uninstalled, that reply is the last: it stops listening.
     /// </summary>
     public class ServiceHost
     {
@@ -139,6 +140,10 @@ namespace PsdrService
                     if (changed)
                     {
                         machineFile.Save(machine);
+                    }
+                    if ((bool?)machine["serviceUninstalled"] == true)
+                    {
+                        stopping.Cancel();
                     }
                     return new JObject { ["result"] = (result ?? JValue.CreateNull()).ToString(Formatting.None) };
                 }

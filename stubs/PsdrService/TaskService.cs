@@ -15,7 +15,8 @@ namespace PsdrService
     /// A task is { "folder", "name", "state" (Windows TASK_STATE: 1 disabled, 3 ready, 4 running),
     /// "registeredTime", "lastRunTime" (dd/MM/yyyy, "" before the first run), "definition" (the
     /// request that made it) }. A task is found by its taskUri, else by folder and name; paths
-    /// compare without regard to case. A folder exists while it holds tasks.
+    /// compare without regard to case. A folder exists while it holds tasks, and is deleted only
+    /// once it holds none.
     /// </summary>
     public static class TaskService
     {
@@ -172,10 +173,9 @@ namespace PsdrService
         private static JToken DeleteFolder(JObject machine, string requestJson, ref bool changed)
         {
             string folder = ((string)JObject.Parse(requestJson)[PsdrSDKConstants.TaskFolderHierarchyJsonName]).Trim('\\');
-            foreach (JToken task in PrintService.List(machine, "tasks").Where(task => InFolder(task, folder)).ToList())
+            if (PrintService.List(machine, "tasks").Any(task => InFolder(task, folder)))
             {
-                task.Remove();
-                changed = true;
+                throw new ServiceFault(PsdrServiceErrors.InternalError, $"task folder {folder} is not empty");
             }
             if (string.Equals(folder, HpsaFolder, StringComparison.OrdinalIgnoreCase))
             {

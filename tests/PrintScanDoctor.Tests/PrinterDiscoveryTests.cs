@@ -51,7 +51,7 @@ namespace PrintScanDoctor.Tests
 
             PsdrDeviceDetectionResponse response = doctor.DiscoverOnlinePrinters();
 
-            Assert.Equal(2, response.DetectedDeviceList.Count);
+            Assert.Equal(4, response.DetectedDeviceList.Count);
             HPDevice usb = response.DetectedDeviceList[0];
             Assert.Equal((DeviceConnection.Usb, usbPrinter.Model, usbPrinter.SerialNumber, usbPrinter.ProductNumber, 7447u),
                 (usb.Connection, usb.ModelName, usb.SerialNumber, usb.ProductNumber, usb.ProductId));

@@ -29,6 +29,8 @@ namespace PrintScanDoctor.Tests
         [Fact]
         public void RegisterAndUnregisterMonitorService_ThenAgain_GiveAlreadyRegisteredAndAlreadyUnregistered()
         {
+            // The folder is deleted only once it is empty: the PC's own task there goes first.
+            standIns.EditMachine(machine => machine["tasks"].Where(task => (string)task["folder"] == MonitorFolder).ToList().ForEach(task => task.Remove()));
             Doctor doctor = new Doctor();
             Assert.False(Doctor.IsPsdrMonitorServiceRunning());
 
@@ -116,12 +118,21 @@ namespace PrintScanDoctor.Tests
             doctor.DeployMonitorBinaries();
             doctor.RegisterMonitorService();
 
-            doctor.UnInstallNTServiceAndMonitor();
+            try
+            {
+                doctor.UnInstallNTServiceAndMonitor();
 
-            Assert.DoesNotContain(RoamQueue, MachineQueues);
-            Assert.Empty(TasksIn(MonitorFolder));
-            Assert.Null(standIns.Machine["monitorBinariesFolder"]);
-            Assert.True((bool)standIns.Machine["serviceUninstalled"]);
+                Assert.DoesNotContain(RoamQueue, MachineQueues);
+                Assert.Empty(TasksIn(MonitorFolder));
+                Assert.Null(standIns.Machine["monitorBinariesFolder"]);
+                Assert.True((bool)standIns.Machine["serviceUninstalled"]);
+            }
+            finally
+            {
+                // The uninstalled service no longer listens: the next tests get it back.
+                standIns.Reset();
+                standIns.StartService();
+            }
         }
 
         [Fact]

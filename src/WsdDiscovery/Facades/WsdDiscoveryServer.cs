@@ -210,7 +210,8 @@ namespace Ixvevo.WsdDiscovery.Facades
         /// <summary>
         /// Binds a new socket to the host address with a system-chosen port, joins the discovery
         /// group and sends the envelope. On success a one-shot timer of the given timeout is
-        /// started; if the send fails, all sockets are closed.
+        /// started, unless the timeout is TimeSpan.Zero (infinity): then no timer runs; if the
+        /// send fails, all sockets are closed.
         /// </summary>
         private async Task<bool> Start(IPAddress hostIp, Envelope envelope, TimeSpan timeout)
         {
@@ -251,7 +252,10 @@ namespace Ixvevo.WsdDiscovery.Facades
                 };
                 timer.Tick += timerCallback;
                 timer.Tag = timerCallback;
-                if (timeout != TimeSpan.Zero) timer.Start();
+                if (timeout != TimeSpan.Zero)
+                {
+                    timer.Start();
+                }
                 _timerList.Add(timer);
 
                 Started?.Invoke(this, (EventArgs)null);
