@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using Ixvevo.PrintScanDoctor.Enums;
 using Xunit;
@@ -29,8 +30,6 @@ namespace PrintScanDoctor.Tests
         [Fact]
         public void RegisterAndUnregisterMonitorService_ThenAgain_GiveAlreadyRegisteredAndAlreadyUnregistered()
         {
-            // The folder is deleted only once it is empty: the PC's own task there goes first.
-            standIns.EditMachine(machine => machine["tasks"].Where(task => (string)task["folder"] == MonitorFolder).ToList().ForEach(task => task.Remove()));
             Doctor doctor = new Doctor();
             Assert.False(Doctor.IsPsdrMonitorServiceRunning());
 
@@ -102,11 +101,12 @@ namespace PrintScanDoctor.Tests
         {
             Doctor doctor = new Doctor();
             doctor.RegisterMonitorService();
+            standIns.EditMachine(machine => machine["tasks"].First(task => (string)task["name"] == "Printer Health Monitor")["lastRunTime"] = "12/01/2026");
 
-            PsdrGetTaskPropertiesResponse response = doctor.GetTaskProperties("Monitor Config Refresh");
+            PsdrGetTaskPropertiesResponse response = doctor.GetTaskProperties("Printer Health Monitor");
             Assert.Equal(PsdrGetTaskPropertiesResult.Success, response.Result);
             Assert.Equal("12/01/2026", response.TaskProperties.LastRunTime);
-            Assert.Equal("05/01/2026", response.TaskProperties.RegisteredDateTime);
+            Assert.Equal(DateTime.Now.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture), response.TaskProperties.RegisteredDateTime);
 
             Assert.Equal(PsdrGetTaskPropertiesResult.TaskDoesNotExist, doctor.GetTaskProperties("No Such Task").Result);
         }
