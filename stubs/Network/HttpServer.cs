@@ -26,6 +26,10 @@ namespace Stubs.Network
         public int Status { get; set; } = 200;
         public string ContentType { get; set; }
         public byte[] Body { get; set; } = new byte[0];
+        /// <summary>
+        /// True: the reply says Connection: close even on a connection that stays open.
+        /// </summary>
+        public bool ConnectionClose { get; set; }
     }
 
     /// <summary>
@@ -107,7 +111,7 @@ namespace Stubs.Network
                         }
                         string head = "HTTP/1.1 " + reply.Status + " " + (HttpStatusCode)reply.Status + "\r\n"
                             + (reply.ContentType == null ? "" : "Content-Type: " + reply.ContentType + "\r\n")
-                            + "Content-Length: " + reply.Body.Length + (_keepAlive ? "" : "\r\nConnection: close") + "\r\n\r\n";
+                            + "Content-Length: " + reply.Body.Length + (_keepAlive && !reply.ConnectionClose ? "" : "\r\nConnection: close") + "\r\n\r\n";
                         // Head and body go in one write, so a reader that stops at a pause gets the whole reply.
                         var bytes = new List<byte>(Encoding.ASCII.GetBytes(head));
                         bytes.AddRange(reply.Body);

@@ -71,6 +71,13 @@ namespace Stubs.Network
         public HttpReply Respond(HttpRequest request)
         {
             NetworkPrinter printer = NetworkFile.Load(_path).Printers.Find(_isPrinter);
+            HttpReply reply = Respond(printer, request);
+            reply.ConnectionClose = printer != null && printer.UsbConnectionClose;
+            return reply;
+        }
+
+        private HttpReply Respond(NetworkPrinter printer, HttpRequest request)
+        {
             string path = request.Path.Split('?')[0];
             if (printer == null || !printer.Ledm)
             {

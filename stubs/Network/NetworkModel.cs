@@ -39,6 +39,10 @@ namespace Stubs.Network
         public string FirmwareVersion { get; set; }
         public int UsbPort { get; set; }
         /// <summary>
+        /// True: the printer's USB replies say Connection: close (the pipe stays open).
+        /// </summary>
+        public bool UsbConnectionClose { get; set; }
+        /// <summary>
         /// False: the printer serves no LEDM page (404).
         /// </summary>
         public bool Ledm { get; set; } = true;

@@ -61,6 +61,11 @@ namespace PrintScanDoctor.Tests
             Assert.Equal((wsdPrinter.Address, wsdPrinter.Address, wsdPrinter.HostName, wsdPrinter.EndpointId),
                 (network.IpAddress, network.Ipv4Address, network.HostName, "urn:uuid:" + network.UUId));
             Assert.Equal(new[] { "HP OfficeJet Pro 8020" }, response.PrinterModelNameList);
+
+            // In the bracket form the host name inside the brackets may hold a '('.
+            standIns.EditMachine(machine => machine["wsdPrinters"][0]["name"] = "HP OfficeJet Pro 9010 series [HPB1C202(9010)]");
+            network = doctor.DiscoverOnlinePrinters().DetectedDeviceList[1];
+            Assert.Equal((wsdPrinter.Model, "HPB1C202(9010)"), (network.ModelName, network.HostName));
         }
 
         [Fact]

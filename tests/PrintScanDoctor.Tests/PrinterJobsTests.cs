@@ -94,6 +94,9 @@ namespace PrintScanDoctor.Tests
         {
             Assert.Equal("2021-03-04", doctor.GetPrinterBornOnDate("127.0.0.2"));
             Assert.Equal("2022-06-15", doctor.GetPrinterBornOnDate(UsbPid));
+            // A USB reply with Content-Length that also says Connection: close.
+            EditPrinter(null, "usbConnectionClose", true);
+            Assert.Equal("2022-06-15", doctor.GetPrinterBornOnDate(UsbPid));
         }
 
         [Fact]

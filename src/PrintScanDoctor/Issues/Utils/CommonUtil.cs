@@ -86,7 +86,7 @@ namespace Ixvevo.PrintScanDoctor.Issues.Utils
 
         internal static string GetPrinterDriverFromRegistry(string strPrinterName)
         {
-            return ReadRegistryPnpData(strPrinterName, "Printer Driver");
+            return ReadPrintersRegistryData(strPrinterName, "Printer Driver");
         }
 
         internal static string ReadDeviceInfoPropertyStringValue(DeviceInformation deviceInfo, string key)
@@ -273,10 +273,10 @@ namespace Ixvevo.PrintScanDoctor.Issues.Utils
 
         internal static PrintQueue GetDeviceContainerProperties(string printQueueName, List<PrintQueue> printQueueList = null)
         {
-            // A null list from enumeration makes FirstOrDefault throw ArgumentNullException. That
-            // exception, like errors from the wait below, goes to the caller uncaught.
+            // A null list from enumeration gives no queue data. Errors from the wait below go to
+            // the caller uncaught.
             printQueueList = printQueueList ?? GetInstalledPrintQueuesList();
-            var printQueueData = printQueueList.FirstOrDefault(qData => qData.QueueName == printQueueName);            
+            var printQueueData = printQueueList?.FirstOrDefault(qData => qData.QueueName == printQueueName);            
 
             if (printQueueData != null)
             {
@@ -484,7 +484,7 @@ namespace Ixvevo.PrintScanDoctor.Issues.Utils
             // 1. HPE85FCA (HP DeskJet 3830 series)
             // 2. HP ENVY 4520 series [HPID4520(20B817)]
 
-            if (deviceFullName.Contains("("))
+            if (deviceFullName.Contains("(") && !deviceFullName.Contains("["))
             {
                 // A '(' without any ')' still splits into two parts, so subStrings[1] is the text
                 // after '('. The catch only covers an index out of range.
@@ -524,9 +524,8 @@ namespace Ixvevo.PrintScanDoctor.Issues.Utils
                 {
                     modelName = subStrings[0].Trim();
                     // For "HP ENVY 4520 series [HPID4520(20B817)]" this yields model "HP ENVY 4520
-                    // series" and mdnsHostname "HPID4520(20B817)". The parenthesis branch above
-                    // wins whenever the name holds any '(', so this branch only runs for names
-                    // that have '[' and no '('.
+                    // series" and mdnsHostname "HPID4520(20B817)". A name with '[' always comes
+                    // here, even when the bracket holds a '('.
                     mdnsHostname = subStrings[1].Trim();
                 }
                 catch (Exception e)
@@ -636,7 +635,7 @@ namespace Ixvevo.PrintScanDoctor.Issues.Utils
 
             // guideline to extract hostname from network printer name, example: "BRN700ADESK012CN. (HP Designjet T2600 series) (996531)" , "HPE85FCA[HPE85FCA(1wrl)]"
 
-            if (modelName.Contains("(") && modelName.Contains(")"))
+            if (modelName.Contains("(") && modelName.Contains(")") && !modelName.Contains("["))
             {
                 char[] charSeparatorsDiscovery = { ' ', '.' };
                 // When parentheses are present, the host name is everything before the first space
@@ -647,8 +646,7 @@ namespace Ixvevo.PrintScanDoctor.Issues.Utils
             else if (modelName.Contains("[") && modelName.Contains("]"))
             {
                 char[] charSeparators = { '[', ']' };
-                // "HPE85FCA[HPE85FCA(1wrl)]" would take the '(' branch above, so this branch only
-                // runs for names without '('.
+                // "HPE85FCA[HPE85FCA(1wrl)]" gives the bracket content "HPE85FCA(1wrl)".
                 hostName = modelName.Split(charSeparators)[1].Trim();
             }
 
@@ -788,14 +786,16 @@ namespace Ixvevo.PrintScanDoctor.Issues.Utils
             string sub = "";
             try
             {
-                // If startString is missing, IndexOf returns -1 and first becomes
-                // startString.Length - 1, so the slice starts near the beginning instead of
-                // failing. Only the first occurrence of endString is used, even when it comes
-                // before startString. In that case Substring throws and the result is "".
+                // A missing startString leaves "". Only the first occurrence of endString is
+                // used, even when it comes before startString. In that case Substring throws and
+                // the result is "".
                 int first = fullString.IndexOf(startString) + startString.Length;
                 int second = fullString.IndexOf(endString);
 
-                sub = fullString.Substring(first, second - first);
+                if (first >= startString.Length)
+                {
+                    sub = fullString.Substring(first, second - first);
+                }
             }
             catch (Exception ignored) { }
             return sub;
@@ -881,12 +881,11 @@ namespace Ixvevo.PrintScanDoctor.Issues.Utils
             try
             {
                 int index1, index2, count;
-                // The -1 check below never catches a missing begin string: the sum is -1 only when
-                // begin is empty and not found. A missing begin starts the slice at begin.Length -
-                // 1, as in TryGetSubstring. Failures here return null, not "".
+                // A missing begin leaves index1 below begin.Length. Failures here return null,
+                // not "".
                 index1 = source.IndexOf(begin) + begin.Length;
                 index2 = source.IndexOf(end);
-                if (-1 == index1 || -1 == index2)
+                if (index1 < begin.Length || -1 == index2)
                 {
                     LoggerUtil.LogInfo("Index not found");
                 }

@@ -368,15 +368,15 @@ namespace Ixvevo.PrintScanDoctor.Issues.Utils
             }
             else
             {
-                //DN_DRIVER_LOADED 0x00008000
-                //DN_HAS_PROBLEM   0x00000400
+                //DN_PRIVATE_PROBLEM 0x00008000
+                //DN_HAS_PROBLEM     0x00000400
 
                 ulong status_code = Convert.ToUInt64(statusCode.Trim());
                 // The problem code is parsed even when the problem bit is clear, so it must also
                 // be numeric for every non-phantom entry.
                 ulong problem_code = Convert.ToUInt64(problemCode.Trim());
-                // The flag test runs before the problem test, so a node with the driver-loaded bit
-                // set is reported as DriverProblem even when it also has a problem code; the
+                // The flag test runs before the problem test, so a node whose driver reports a
+                // private problem is DriverProblem even when it also has a problem code; the
                 // problem code is only read when bit 0x8000 is clear.
                 if ((status_code & 0x8000) == 0x8000)
                 {

@@ -555,6 +555,8 @@ namespace Ixvevo.PrintScanDoctor.Issues.Utils
             {
                 cts.Cancel();
                 LoggerUtil.LogInfo($"Unable to check LEDM support for IPAddress=" + ipAddress + ",cancelling the tsak");
+                LoggerUtil.LogExit();
+                return DeviceLedmSupport.UnKnown;
             }
             uint result = readTask.Result;
             LoggerUtil.LogExit();
@@ -654,7 +656,7 @@ namespace Ixvevo.PrintScanDoctor.Issues.Utils
 
             try
             {
-                httpContent = new StringContent(content, UTF8Encoding.UTF8, mediaType);
+                httpContent = new StringContent(content, UTF8Encoding.UTF8, string.IsNullOrWhiteSpace(mediaType) ? null : mediaType);
                 LoggerUtil.LogInfo("Added content and mediatype in HTTP content header.");
             }
             catch (Exception e)
@@ -763,10 +765,10 @@ namespace Ixvevo.PrintScanDoctor.Issues.Utils
             // Examine the HTTP header to see if the content length is specified or
             // if the transfer encoding is to chunked.
 
-            TestResponseHeaderForContentLength(headers);
-            TestResponseHeaderForTransferEncoding(headers);
             TestResponseHeaderForLocation(headers);
             TestResponseHeaderForConnectionClose(headers);
+            TestResponseHeaderForContentLength(headers);
+            TestResponseHeaderForTransferEncoding(headers);
             LoggerUtil.LogExit();
         }
 
@@ -914,7 +916,7 @@ namespace Ixvevo.PrintScanDoctor.Issues.Utils
                         {
                             while (count < httpContentLength)
                             {
-                                count += usbPipeInputStream.Read(buffer, count, httpContentLength - count);
+                                count += usbPipeInputStream.ReadAtLeast(buffer.AsSpan(count, httpContentLength - count), 1);
                             }
                         }
                     }
@@ -956,7 +958,7 @@ namespace Ixvevo.PrintScanDoctor.Issues.Utils
 
                     while (tempBufferLength < chunkedBufferLength)
                     {
-                        tempBufferLength += usbPipeInputStream.Read(tempBuffer, tempBufferLength, chunkedBufferLength - tempBufferLength);
+                        tempBufferLength += usbPipeInputStream.ReadAtLeast(tempBuffer.AsSpan(tempBufferLength, chunkedBufferLength - tempBufferLength), 1);
                     }
 
                     responseData = new byte[dataOffset + tempBufferLength];

@@ -562,9 +562,7 @@ namespace Ixvevo.PrintScanDoctor.Issues.Utils
                 // The new Port Name [portMapRes.PortName] has been assigned to the print queue
                 message = Messages.ActionMessages[FixActionId.AssignNewPrinterPort] + $" (Portname [{newPortName}])";
 
-                // This step is recorded under PrinterStateServerOffline, while the earlier steps
-                // use PrinterStateOffline.
-                issue.UpdateFixResultInfo(result, DetectedProblemId.PrinterStateServerOffline, FixActionId.AssignNewPrinterPort, message);
+                issue.UpdateFixResultInfo(result, DetectedProblemId.PrinterStateOffline, FixActionId.AssignNewPrinterPort, message);
             }
 
             LoggerUtil.LogExit();

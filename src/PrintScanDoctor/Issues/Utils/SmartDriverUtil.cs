@@ -564,6 +564,10 @@ namespace Ixvevo.PrintScanDoctor.Issues.Utils
             try
             {
                 installResult = PrintUtil.InstallDXPForSmartDriver(deviceMetadataPackagePath);
+                if (!installResult)
+                {
+                    throw new Exception("Device metadata package installation failed");
+                }
             }
             catch (Exception e)
             {

@@ -791,8 +791,7 @@ namespace Ixvevo.PrintScanDoctor.Issues.Utils
         }
 
         /// <summary>
-        /// Queries Task1 and then Task2. Each result replaces the previous one, so the returned
-        /// value is the Task2 (logon task) answer.
+        /// Queries Task1 and then Task2; the monitor runs when either task does.
         /// </summary>
         public static bool IsMonitorServiceRunning()
         {
@@ -823,7 +822,7 @@ namespace Ixvevo.PrintScanDoctor.Issues.Utils
 
                         StatusTask.Wait();
 
-                        retValue = StatusTask.Result;
+                        retValue |= StatusTask.Result;
                     }
                     catch (Exception ex)
                     {
