@@ -3,7 +3,10 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
+using System.Text;
 using System.Threading.Tasks;
+using IXVEVO.WsdDiscovery.Facades;
 using Ixvevo.WsdDiscovery.Facades;
 using Ixvevo.WsdDiscovery.Interfaces;
 using Stubs.Network;
@@ -105,6 +108,36 @@ namespace PrintScanDoctor.Tests
             Assert.Equal(printer.ProductNumber, device.ProductNumber);
             Assert.Equal(printer.FirmwareVersion, device.FirmwareVersion);
             Assert.Single(device.Endpoints);
+        }
+
+        [Fact]
+        public async Task DatagramSocket_WriterSendsAString()
+        {
+            using var receiver = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+            using var socket = new DatagramSocket(() => new UdpClientFacade());
+            var writer = socket.GetOutputStream(IPAddress.Loopback, ((IPEndPoint)receiver.Client.LocalEndPoint).Port.ToString());
+
+            writer.Write("probe");
+            await writer.WriteAsync("resolve");
+
+            Assert.Equal("probe", Encoding.UTF8.GetString((await receiver.ReceiveAsync().WaitAsync(Timeout)).Buffer));
+            Assert.Equal("resolve", Encoding.UTF8.GetString((await receiver.ReceiveAsync().WaitAsync(Timeout)).Buffer));
+        }
+
+        [Fact]
+        public async Task WsdTimer_StartedAgainInTick_TicksAgain()
+        {
+            var timer = new WsdTimer { Interval = TimeSpan.FromMilliseconds(50) };
+            var ticks = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+            int count = 0;
+            timer.Tick += (sender, args) =>
+            {
+                if (++count == 1) timer.Start(); else ticks.TrySetResult(true);
+            };
+
+            timer.Start();
+
+            Assert.True(await ticks.Task.WaitAsync(Timeout));
         }
     }
 }

@@ -45,7 +45,7 @@ namespace IXVEVO.WsdDiscovery.Facades
 
         /// <summary>
         /// Each call creates a new writer, and each writer starts its own receive loop on the
-        /// shared client after every write.
+        /// shared client at its first write, and again at a write after that loop has ended.
         /// </summary>
         public TextWriter GetOutputStream(IPAddress remoteHostName, string remoteServiceName)
         {
@@ -140,15 +140,22 @@ namespace IXVEVO.WsdDiscovery.Facades
             }
         }
 
-        /// <summary>
-        /// The byte count passed to SendAsync is the character count; it matches the encoded length
-        /// only when each character encodes to one byte.
-        /// </summary>
         public override async System.Threading.Tasks.Task WriteAsync(char[] buffer, int index, int count)
         {
-            await _client.SendAsync(Encoding.GetBytes(buffer, index, count), count, _endpt);
+            var bytes = Encoding.GetBytes(buffer, index, count);
+            await _client.SendAsync(bytes, bytes.Length, _endpt);
             // Not awaited. The loop runs until the client is closed, which surfaces as
             // SocketException or ObjectDisposedException and ends it quietly.
+            Listen();
+        }
+
+        /// <summary>
+        /// TextWriter routes Write(string) and WriteAsync(string) here; each call is one datagram.
+        /// </summary>
+        public override void Write(char[] buffer, int index, int count)
+        {
+            var bytes = Encoding.GetBytes(buffer, index, count);
+            _client.SendAsync(bytes, bytes.Length, _endpt).GetAwaiter().GetResult();
             Listen();
         }
 
@@ -156,6 +163,11 @@ namespace IXVEVO.WsdDiscovery.Facades
 
         private async void Listen()
         {
+            if (_listening)
+            {
+                return;
+            }
+            _listening = true;
             try
             {
                 while (true)
@@ -192,12 +204,14 @@ namespace IXVEVO.WsdDiscovery.Facades
             {
 
             }
+            _listening = false;
         }
 
         #region Private variables
 
         private readonly IUdpClient _client;
         private readonly IPEndPoint _endpt;
+        private bool _listening;
 
         #endregion
     }

@@ -11,6 +11,8 @@ namespace Ixvevo.WsdDiscovery.Facades
     public sealed class WsdTimer : IWsdTimer
     {
         private System.Timers.Timer _timer;
+        // Start, Stop and the end of Timer_Elapsed run on different threads and share _timer.
+        private readonly object _sync = new object();
 
         public object Tag { get; set; }
 
@@ -22,23 +24,26 @@ namespace Ixvevo.WsdDiscovery.Facades
 
         public void Start()
         {
-            if (_timer != null)
+            lock (_sync)
             {
-                _timer.Stop();
-                _timer.Dispose();
+                if (_timer != null)
+                {
+                    _timer.Stop();
+                    _timer.Dispose();
+                }
+
+                // System.Timers.Timer throws for an interval of zero or less, so Interval must be
+                // positive.
+                _timer = new System.Timers.Timer(Interval.TotalMilliseconds)
+                {
+                    AutoReset = false
+                };
+
+                _timer.Elapsed += Timer_Elapsed;
+                _timer.Start();
+
+                IsEnabled = true;
             }
-
-            // System.Timers.Timer throws for an interval of zero or less, so Interval must be
-            // positive.
-            _timer = new System.Timers.Timer(Interval.TotalMilliseconds)
-            {
-                AutoReset = false
-            };
-
-            _timer.Elapsed += Timer_Elapsed;
-            _timer.Start();
-
-            IsEnabled = true;
         }
 
         private void Timer_Elapsed(object sender, ElapsedEventArgs e)
@@ -50,18 +55,28 @@ namespace Ixvevo.WsdDiscovery.Facades
                 Tick(this, null);
             }
 
-            Stop();
+            // A Start made during or after Tick has replaced the timer that fired; that one runs on.
+            lock (_sync)
+            {
+                if (sender == _timer)
+                {
+                    Stop();
+                }
+            }
         }
 
         public void Stop()
         {
-            if (_timer != null)
+            lock (_sync)
             {
-                _timer.Stop();
-                _timer.Dispose();
-                _timer = null;
+                if (_timer != null)
+                {
+                    _timer.Stop();
+                    _timer.Dispose();
+                    _timer = null;
+                }
+                IsEnabled = false;
             }
-            IsEnabled = false;
         }
     }
 }
