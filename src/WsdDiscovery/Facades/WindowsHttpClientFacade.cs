@@ -335,6 +335,7 @@ namespace IXVEVO.WsdDiscovery.Facades
             {
                 var uri = FormatRequestUri(requestUri);
                 using (var cts = new CancellationTokenSource())
+                using (var linkedCts = CancellationTokenSource.CreateLinkedTokenSource(cts.Token, cancellationToken))
                 {
                     // The override only applies when it is non-zero and shorter than Timeout;
                     // otherwise the client-wide Timeout alone governs the call.
@@ -344,7 +345,7 @@ namespace IXVEVO.WsdDiscovery.Facades
                         
                         // The linked token fires on whichever comes first, the override timer or
                         // the caller's cancellation.
-                        cancellationToken = CancellationTokenSource.CreateLinkedTokenSource(cts.Token, cancellationToken).Token;
+                        cancellationToken = linkedCts.Token;
                     }
                     var message = await op(uri, cancellationToken);
                     if (message != null)

@@ -18,11 +18,13 @@ namespace Ixvevo.WsdDiscovery.Facades
         public WindowsHttpResponseMessageFacade(HttpResponseMessage response)
         {
             this._netResponseMessage = response;
-            // Request and content facades are only built when both exist, so one missing leaves
-            // RequestMessage and Content null together.
-            if ((response != null) && (response.RequestMessage != null) && (response.Content != null))
+            // Each facade is built only when its part exists; a missing one leaves its property null.
+            if ((response != null) && (response.RequestMessage != null))
             {
                 this._requestMessage = new WindowsHttpRequestMessageFacade(response.RequestMessage);
+            }
+            if ((response != null) && (response.Content != null))
+            {
                 this._content = new WindowsHttpContentFacade(response.Content);
             }
         }

@@ -148,17 +148,16 @@ namespace Ixvevo.WsdDiscovery.Facades
 
         /// <summary>
         /// Fields already set from the vendor extension win, except ModelName, which the metadata
-        /// overrides whenever it is non-empty. The transfer device is not disposed when GetMetadata
-        /// throws.
+        /// overrides whenever it is non-empty.
         /// </summary>
         private async Task<bool> GetMetadata(string id, string xAddress)
         {
             LoggerUtil.LogInfo("WsdDiscoveredDevice::GetMetadata");
             if (xAddress != null)
             {
+                IWsdTransferDevice wstransfer = null;
                 try
                 {
-                    IWsdTransferDevice wstransfer = null;
                     // Tests supply WsdTransferDeviceFactory; otherwise a real transfer device is
                     // built on ApiHelper.
                     if (WsdTransferDeviceFactory == null)
@@ -202,6 +201,7 @@ namespace Ixvevo.WsdDiscovery.Facades
                 catch (Exception e)
                 {
                     LoggerUtil.LogInfo("WsdDiscoveredDevice::GetMetadata exception : " + e.Message);
+                    wstransfer?.Dispose();
                 }
             }
             else

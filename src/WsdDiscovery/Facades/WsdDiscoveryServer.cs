@@ -170,15 +170,24 @@ namespace Ixvevo.WsdDiscovery.Facades
             };
             Received += callback;
 
-            var hostNames = ApiHelper.GetHostNames();
-            foreach (IPAddress hostName in hostNames)
+            try
             {
-                // StableWSDiscovery only supports IPv4
-                if (hostName.AddressFamily == AddressFamily.InterNetwork)
+                var hostNames = ApiHelper.GetHostNames();
+                foreach (IPAddress hostName in hostNames)
                 {
-                    var env = CreateResolve(struuid);
-                    await Start(hostName, env, timeout);
+                    // StableWSDiscovery only supports IPv4
+                    if (hostName.AddressFamily == AddressFamily.InterNetwork)
+                    {
+                        var env = CreateResolve(struuid);
+                        await Start(hostName, env, timeout);
+                    }
                 }
+            }
+            catch
+            {
+                // A bind, join or send that throws ends the search; the handler goes with it.
+                Received -= callback;
+                throw;
             }
 
             Started?.Invoke(this, EventArgs.Empty);

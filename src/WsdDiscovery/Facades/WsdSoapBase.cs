@@ -94,6 +94,7 @@ namespace Ixvevo.WsdDiscovery.Facades
             }
             var reqByte = Encoding.UTF8.GetBytes(reqStr);
 
+            IWindowsHttpResponseMessage resp = null;
             try
             {
                 var uri = new Uri(Url);
@@ -103,7 +104,7 @@ namespace Ixvevo.WsdDiscovery.Facades
                     {
                         httpContent.ContentTypeHeader = "application/soap+xml";
                         httpClient.Timeout = timeout;
-                        var resp = await httpClient.PostAsync(uri, httpContent, default, default);
+                        resp = await httpClient.PostAsync(uri, httpContent, default, default);
                         resp.EnsureSuccessStatusCode();
                         return resp;
                     }
@@ -116,6 +117,7 @@ namespace Ixvevo.WsdDiscovery.Facades
             catch (Exception ex)
             {
                 LoggerUtil.LogInfo("WsdSoapBase:SoapPost - got exception:" + ex.Message);
+                resp?.Dispose();
                 return null;
             }
         }
