@@ -48,6 +48,35 @@ namespace PrintScanDoctor.Tests
         }
 
         [Fact]
+        public void PrintSpooler_SpoolerStateNotRead_FixAddsNoSpoolerEntry()
+        {
+            // The queue's device container is gone, so diagnosis reads no spooler state.
+            standIns.EditMachine(machine =>
+            {
+                ((JArray)machine["containers"]).Where(container => (string)container["id"] == "{16a65700-007c-1000-bb49-3c2af4b1c202}").ToList().ForEach(container => container.Remove());
+                machine["services"]["Spooler"]["startupType"] = 3;
+            });
+
+            AssertFixed(TestId.PrintSpooler, new[] { DetectedProblemId.SpoolerServiceStartupTypeNotAuto }, new[] { FixActionId.SetSpoolerServiceStartupTypeAuto });
+        }
+
+        [Fact]
+        public void DeviceManager_UsbQueueWithoutHardwareId_DisabledUsbNodeIsEnabled()
+        {
+            standIns.EditMachine(machine =>
+            {
+                machine["registry"][@"HKEY_LOCAL_MACHINE\SYSTEM\CurrentControlSet\Control\Print\Printers\" + UsbQueue + @"\PnPData"]["HardwareID"]["valueData"] = JValue.CreateNull();
+                machine["devices"].First(node => (string)node["id"] == @"USB\VID_03F0&PID_1D17\TH1C2D3E4F")["enabled"] = false;
+            });
+
+            PsdrTestResponse response = Run(TestId.DeviceManager, RequestType.DiagnoseAndFix, UsbQueue);
+
+            Assert.Equal(DetectedProblemId.DeviceInstanceIsDisabled, response.DiagnoseInfo.DetectedProblemList.Single().ProblemId);
+            Assert.Equal(FixResult.Success, response.FixInfo.Result);
+            Assert.True((bool)standIns.Machine["devices"].First(node => (string)node["id"] == @"USB\VID_03F0&PID_1D17\TH1C2D3E4F")["enabled"]);
+        }
+
+        [Fact]
         public void PrintJobStuckInQueue_Jobs_AreCleared()
         {
             EditQueue(NetworkQueue, queue => queue["jobs"] = 2);
@@ -194,6 +223,16 @@ namespace PrintScanDoctor.Tests
 
             Assert.Equal((RetrievePrintQueueNameResult.Success, NetworkQueue), (network.Result, network.PrintQueueName));
             Assert.Equal((RetrievePrintQueueNameResult.Success, UsbQueue), (usb.Result, usb.PrintQueueName));
+        }
+
+        [Fact]
+        public void RetrievePrintQueueName_UsbSerialWithoutItsQueue_IsDetectedButNotMapped()
+        {
+            standIns.EditMachine(machine => machine["registry"][@"HKEY_LOCAL_MACHINE\SYSTEM\CurrentControlSet\Enum\USB\VID_03F0&PID_1D17\TH1C2D3E4F"]["ContainerID"]["valueData"] = "{00000000-1111-2222-3333-444444444444}");
+
+            PsdrRetrievePrintQueueNameResponse response = doctor.RetrievePrintQueueNamefromSerialNumber("TH1C2D3E4F");
+
+            Assert.Equal((RetrievePrintQueueNameResult.DetectedbutQueueMappingFailed, (string)null), (response.Result, response.PrintQueueName));
         }
 
         [Fact]

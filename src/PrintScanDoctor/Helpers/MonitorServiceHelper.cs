@@ -57,10 +57,6 @@ namespace Ixvevo.PrintScanDoctor.Helpers
         internal static void RegisterMonitorService(PsdrRegisterMonitorResponse response, bool HPSAMonitorService = false)
         {
             LoggerUtil.LogEntry();
-            // Set before the checks, so the static flag on TaskSchedulerUtil changes even when the
-            // call is then rejected. It stays in effect for any later call that does not set it
-            // again.
-            TaskSchedulerUtil.HPSARegisterMonitorService = HPSAMonitorService;
             if (!PsdrServiceHelper.CanRunDiagnostics())
             {
                 response.UpdateResponse(PsdrRegisterMonitorResult.DiagnosticsNotSupported, "Diagnostics is not supported on this system.");
@@ -77,7 +73,10 @@ namespace Ixvevo.PrintScanDoctor.Helpers
             {
                 try
                 {
-
+                    // Set under the lock, so the static flag on TaskSchedulerUtil can't be changed
+                    // by a concurrent call before this call's task operation runs. It stays in
+                    // effect for any later call that does not set it again.
+                    TaskSchedulerUtil.HPSARegisterMonitorService = HPSAMonitorService;
                     TaskSchedulerUtil.RegisterScheduledTask();
                     response.UpdateResponse(PsdrRegisterMonitorResult.Success, "Success");
                 }
@@ -92,9 +91,6 @@ namespace Ixvevo.PrintScanDoctor.Helpers
         internal static void UnregisterMonitorService(PsdrUnregisterMonitorResponse response, bool stopTheTask, bool HPSAMonitorService = false)
         {
             LoggerUtil.LogEntry();
-            // Same static flag as in RegisterMonitorService. Because the lock is taken only after
-            // this line, a concurrent call can overwrite the flag before this call's work runs.
-            TaskSchedulerUtil.HPSARegisterMonitorService = HPSAMonitorService;
             if (!PsdrServiceHelper.CanRunDiagnostics())
             {
                 response.UpdateResponse(PsdrUnregisterMonitorResult.DiagnosticsNotSupported, "Diagnostics is not supported on this system.");
@@ -111,7 +107,8 @@ namespace Ixvevo.PrintScanDoctor.Helpers
             {
                 try
                 {
-
+                    // Same static flag as in RegisterMonitorService, set under the lock as there.
+                    TaskSchedulerUtil.HPSARegisterMonitorService = HPSAMonitorService;
                     // The util gets the response as well and may write into it. Success then
                     // overwrites it unless the util throws.
                     TaskSchedulerUtil.UnRegisterScheduledTask(response, stopTheTask);

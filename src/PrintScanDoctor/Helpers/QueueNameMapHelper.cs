@@ -228,8 +228,9 @@ namespace Ixvevo.PrintScanDoctor.Helpers
                 {
 
                     // The USB lookup runs after both DetectionFailed and
-                    // DetectedbutQueueMappingFailed. It is the last chance to find a queue, and it
-                    // only changes Result when it finds a match.
+                    // DetectedbutQueueMappingFailed. It is the last chance to find a queue; it
+                    // changes Result to DetectedbutQueueMappingFailed when it finds the USB
+                    // instance of the serial, and to Success only when it finds a queue.
                     GetPrintQueueNamefromSerialNumberforUsbDevice(serialNumber, response);
 
                 }
@@ -379,7 +380,7 @@ namespace Ixvevo.PrintScanDoctor.Helpers
                                     "ContainerID");
                                 LoggerUtil.LogInfo("Retrieved container Id from usb instance, containerId=" + containerId);
                                 serialNumberFound = true;
-                                response.Result = RetrievePrintQueueNameResult.Success;
+                                response.Result = RetrievePrintQueueNameResult.DetectedbutQueueMappingFailed;
 
                             }
                         }
@@ -417,7 +418,7 @@ namespace Ixvevo.PrintScanDoctor.Helpers
                                         "ContainerID");
                                     LoggerUtil.LogInfo("Retrieved container Id from usb instance, containerId=" + containerId);
                                     serialNumberFound = true;
-                                    response.Result = RetrievePrintQueueNameResult.Success;
+                                    response.Result = RetrievePrintQueueNameResult.DetectedbutQueueMappingFailed;
                                     }
 
                                 }
@@ -481,8 +482,8 @@ namespace Ixvevo.PrintScanDoctor.Helpers
             }
             catch (Exception ex)
             {
-                // Any failure clears the queue name, so the caller sees no mapping; Result may
-                // already have been set to Success by the container lookup.
+                // Any failure clears the queue name, so the caller sees no mapping; Result keeps
+                // what the lookups above last set.
                 response.PrintQueueName = null;
                 LoggerUtil.LogError(ex.Message);
             }

@@ -59,9 +59,10 @@ namespace Ixvevo.PrintScanDoctor.Issues
             ulong spoolerServiceState = ServiceUtil.GetServiceStatus("Spooler");
             diagnosticsData.finalPrintSubSystem.spoolerState = WinServiceState.GetServiceStateName(spoolerServiceState);
             // The pre-fix state in PrintSubSystem decides whether a fix was attempted, not the
-            // refreshed finalPrintSubSystem value, so a spooler that was already running adds no
-            // entry.
-            if (!diagnosticsData.PrintSubSystem.spoolerState.Equals("Running"))
+            // refreshed finalPrintSubSystem value, so a spooler that was already running, or whose
+            // state was not read, adds no entry, as in the diagnose step.
+            if (!string.IsNullOrEmpty(diagnosticsData.PrintSubSystem.spoolerState) &&
+                !diagnosticsData.PrintSubSystem.spoolerState.Equals("Running"))
             {
                 // Success is judged from the live status just queried: the problem and action are
                 // recorded as fixed only when the service now reports state 4.

@@ -71,12 +71,12 @@ namespace Ixvevo.PrintScanDoctor.Issues.Print
             {
                 // Get hardware Id and device classes related to printer devices
                 deviceHWId = CommonUtil.GetHardwareId(currentPrintQueue.QueueName);
-                // Plain concatenation, so a null Id is logged as empty; the ToLower call just
-                // below throws on null and lands in the catch.
+                // Plain concatenation, so a null Id is logged as empty; a null or empty Id skips
+                // the printer checks below but not the USB check.
                 LoggerUtil.LogInfo("Get Hardware Id [" + deviceHWId + "]");
 
                 // Ignore check for lpt enumerated devices
-                if (deviceHWId.ToLower().Contains("lptenum"))
+                if (!string.IsNullOrEmpty(deviceHWId) && deviceHWId.ToLower().Contains("lptenum"))
                 {
                     // Queues on LPT-enumerated devices end as NoProblemFound at this point, even
                     // when the spooler check reported something, and the USB lookup is skipped.
@@ -184,9 +184,12 @@ namespace Ixvevo.PrintScanDoctor.Issues.Print
 
                 // Update device status after fix and update diagnostics information
                 DeviceUtil.GetDeviceStatusList(deviceHWId, "printer", out printerClassDeviceStatus);
-                // Throws when no device is returned, and the catch then turns the whole fix into a
-                // failure, even if enabling worked.
-                diagnosticsData.finalPrintSubSystem.devMgrPrinterNodeStatus = printerClassDeviceStatus.FirstOrDefault().status.ToString();
+                // No list (no hardware Id, or no device returned) leaves the final status as it
+                // is, as in Diagnose, rather than failing a fix whose enabling worked.
+                if (printerClassDeviceStatus != null)
+                {
+                    diagnosticsData.finalPrintSubSystem.devMgrPrinterNodeStatus = printerClassDeviceStatus.FirstOrDefault().status.ToString();
+                }
             }
             catch (Exception e)
             {
