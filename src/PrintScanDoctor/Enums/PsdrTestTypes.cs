@@ -804,11 +804,8 @@ namespace Ixvevo.PrintScanDoctor.Enums
             }
             else if(5 == e.HResult)
             {
-                // Here HResult 5 maps to AccessDenied, but the message is replaced with a timeout
-                // text. That differs from the access denied wording used by the diagnose and
-                // install mappings.
                 Result = PsdrNetworkCategoryResult.AccessDenied;
-                Message = "Operation could not be completed before timeout.";
+                Message = "Access denied.";
             }
             else if(e.HResult == 1722)
             {

@@ -251,7 +251,7 @@ namespace Ixvevo.PrintScanDoctor.Helpers
                     break;
                 case ResetType.Memory:
                     uri = new Uri("https://" + deviceIpOrPid + "/ProductActions/ResetOnNextBoot");
-                    xml = "<prdact:ResetOnNextBoot xsi:schemaLocation =\"http://www.hp.com/schemas/imaging/con/ledm/prdact/2011/03/30 ProductActions.xsd\" xmlns:prdact=\"http://www.hp.com/schemas/imaging/con/ledm/prdact/2011/03/30\" xmlns:xsi=\"http:/www.w3.org/2001/XMLSchema-instance\">semi</prdact:ResetOnNextBoot>";
+                    xml = "<prdact:ResetOnNextBoot xsi:schemaLocation =\"http://www.hp.com/schemas/imaging/con/ledm/prdact/2011/03/30 ProductActions.xsd\" xmlns:prdact=\"http://www.hp.com/schemas/imaging/con/ledm/prdact/2011/03/30\" xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\">semi</prdact:ResetOnNextBoot>";
                     break;
             }
             // The cast from DeviceLedmActionsResult to PrinterResetResult is by numeric value, so

@@ -54,7 +54,7 @@ namespace Ixvevo.PrintScanDoctor.Issues.Print
                 return diagnoseInfo;
             }
 
-            // Only AggregateException is caught here, so other exceptions reach the caller.
+            // Any exception marks the diagnosis failed instead of reaching the caller.
             try
             {
                 // Get the port name from print queue
@@ -78,7 +78,7 @@ namespace Ixvevo.PrintScanDoctor.Issues.Print
                     diagnosticsData.PrintSubSystem.foundPortMismatch = "true";
                 }
             }
-            catch (AggregateException ae)
+            catch (Exception ae)
             {
                 SetDiagnoseFailed(ae);
             }

@@ -175,10 +175,10 @@ namespace Ixvevo.PrintScanDoctor.Issues.Print
             // gives the default value of the enum.
             DetectedProblemId faultName = results.Select(x => x.Value).FirstOrDefault();
             
-            // Mark queue paused as default for now, change this if a fault found
-            diagnosticsData.PrintQueueData.printQueueStatus = DetectedProblemId.PrinterStatePaused.ToString();
             if (faultName != default(DetectedProblemId))
             {
+                // Record the fault found as the queue status
+                diagnosticsData.PrintQueueData.printQueueStatus = faultName.ToString();
                 // add results to diagnose collection
                 UpdateDiagnoseResultInfo(faultName);
                 LoggerUtil.LogInfo(String.Format("State {0}", faultName));

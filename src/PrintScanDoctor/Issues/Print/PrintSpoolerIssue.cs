@@ -88,9 +88,8 @@ namespace Ixvevo.PrintScanDoctor.Issues.Print
                     LoggerUtil.LogInfo($"Set spooler service start type {isSet}");
                     UpdateFixResultInfo(isSet, DetectedProblemId.SpoolerServiceStartupTypeNotAuto, FixActionId.SetSpoolerServiceStartupTypeAuto);
                 }
-                // Writes the start type read during Diagnose, not the one set just above, so it
-                // does not show the change made by this fix.
-                diagnosticsData.finalPrintSubSystem.spoolerServiceStartUpType = ServiceStartupType.GetTypeName(spoolerServiceStartupType);
+                // Reads the start type again, so it shows the change made by this fix.
+                diagnosticsData.finalPrintSubSystem.spoolerServiceStartUpType = ServiceStartupType.GetTypeName(ServiceUtil.GetServiceStartupType(SpoolerServiceName));
             }
             catch (Exception exception)
             {

@@ -107,6 +107,7 @@ namespace Ixvevo.PrintScanDoctor.Issues.Shared
             printQueueStatus = string.Empty;
             numJobsStuckInQueue = 0;
             PrinterOfflineFixPortName = string.Empty;
+            PrinterOfflineFixPortIPAddress = string.Empty;
             diagonoseAndFixSuccessCount = 0;
             diagonoseAndFixSuccessLastUpdateTime = string.Empty;
             IsTelemetrySendingThresholdReached = false;

@@ -384,7 +384,7 @@ namespace Ixvevo.PrintScanDoctor.Issues.Shared
                     {
                         try
                         {                            
-                            containerId = deviceInfo.Id.Split('#')[1];
+                            containerId = containerId.Split('#')[1];
                             containerId = containerId.Replace("urn:", "");
                             containerId = containerId.Replace("uuid:", "");
                         }
