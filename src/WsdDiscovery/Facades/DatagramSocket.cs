@@ -154,9 +154,7 @@ namespace IXVEVO.WsdDiscovery.Facades
         /// </summary>
         public override void Write(char[] buffer, int index, int count)
         {
-            var bytes = Encoding.GetBytes(buffer, index, count);
-            _client.SendAsync(bytes, bytes.Length, _endpt).GetAwaiter().GetResult();
-            Listen();
+            WriteAsync(buffer, index, count).GetAwaiter().GetResult();
         }
 
         public event DatagramSocketMessageReceivedEventHandler MessageReceived;
