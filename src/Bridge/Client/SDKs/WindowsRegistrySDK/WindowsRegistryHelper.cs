@@ -52,8 +52,7 @@ namespace Ixvevo.Bridge.Client.SDKs.WindowsRegistrySDK
         {
             var request = new CheckKeyPathExistsRequest(keyPath);
             string checkKeyPathExistsRequestJson = JsonConvert.SerializeObject(request);
-            bool response = await RpcClientUtil.RunCustomCapabilityCommandAsync<bool>(client, utilHelper, logger, WindowsRegistryServiceName, checkKeyPathExistsRequestJson, (uint)BowerCmd.CmdWindowsRegistryServiceCheckRegKeyPathExists);
-            return response;
+            return await RpcClientUtil.RunCustomCapabilityCommandAsync<bool>(client, utilHelper, logger, WindowsRegistryServiceName, checkKeyPathExistsRequestJson, (uint)BowerCmd.CmdWindowsRegistryServiceCheckRegKeyPathExists);
         }
 
         /// <summary>
@@ -64,8 +63,7 @@ namespace Ixvevo.Bridge.Client.SDKs.WindowsRegistrySDK
         {
             WriteRegistryKeyRequest writeRegistryKeyRequest = new WriteRegistryKeyRequest(keyPath);
             string writeRegistryKeyRequestJson = JsonConvert.SerializeObject(writeRegistryKeyRequest);
-            bool response = await RpcClientUtil.RunCustomCapabilityCommandAsync<bool>(client, utilHelper, logger, WindowsRegistryServiceName, writeRegistryKeyRequestJson, (uint)BowerCmd.CmdWindowsRegistryServiceWriteRegKey);
-            return response;
+            return await RpcClientUtil.RunCustomCapabilityCommandAsync<bool>(client, utilHelper, logger, WindowsRegistryServiceName, writeRegistryKeyRequestJson, (uint)BowerCmd.CmdWindowsRegistryServiceWriteRegKey);
         }
 
         /// <summary>
@@ -119,8 +117,7 @@ namespace Ixvevo.Bridge.Client.SDKs.WindowsRegistrySDK
         {
             DeleteRegistryKeyRequest deleteRegistryKeyRequest = new DeleteRegistryKeyRequest(keyPath);
             string deleteRegistryKeyRequestJson = JsonConvert.SerializeObject(deleteRegistryKeyRequest);
-            bool response = await RpcClientUtil.RunCustomCapabilityCommandAsync<bool>(client, utilHelper, logger, WindowsRegistryServiceName, deleteRegistryKeyRequestJson, (uint)BowerCmd.CmdWindowsRegistryServiceDeleteRegKey);
-            return response;
+            return await RpcClientUtil.RunCustomCapabilityCommandAsync<bool>(client, utilHelper, logger, WindowsRegistryServiceName, deleteRegistryKeyRequestJson, (uint)BowerCmd.CmdWindowsRegistryServiceDeleteRegKey);
         }
 
         /// <summary>
@@ -132,8 +129,7 @@ namespace Ixvevo.Bridge.Client.SDKs.WindowsRegistrySDK
         {
             DeleteRegistryValueRequest deleteRegistryValueRequest = new DeleteRegistryValueRequest(keyPath, valueName);
             string deleteRegistryValueRequestJson = JsonConvert.SerializeObject(deleteRegistryValueRequest);
-            bool response = await RpcClientUtil.RunCustomCapabilityCommandAsync<bool>(client, utilHelper, logger, WindowsRegistryServiceName, deleteRegistryValueRequestJson, (uint)BowerCmd.CmdWindowsRegistryServiceDeleteRegKeyValue);
-            return response;
+            return await RpcClientUtil.RunCustomCapabilityCommandAsync<bool>(client, utilHelper, logger, WindowsRegistryServiceName, deleteRegistryValueRequestJson, (uint)BowerCmd.CmdWindowsRegistryServiceDeleteRegKeyValue);
         }
 
         /// <summary>
@@ -167,8 +163,7 @@ namespace Ixvevo.Bridge.Client.SDKs.WindowsRegistrySDK
         {
             WriteRegistryValueRequest writeRegistryValueRequest = new WriteRegistryValueRequest(keyPath, keyValueName, requestedDataType, writeDataValue);
             string writeRegistryValueRequestJson = JsonConvert.SerializeObject(writeRegistryValueRequest);
-            bool response = await RpcClientUtil.RunCustomCapabilityCommandAsync<bool>(client, utilHelper, logger, WindowsRegistryServiceName, writeRegistryValueRequestJson, (uint)BowerCmd.CmdWindowsRegistryServiceWriteRegKeyValue);
-            return response;
+            return await RpcClientUtil.RunCustomCapabilityCommandAsync<bool>(client, utilHelper, logger, WindowsRegistryServiceName, writeRegistryValueRequestJson, (uint)BowerCmd.CmdWindowsRegistryServiceWriteRegKeyValue);
         }
     }
 }
