@@ -145,26 +145,26 @@ namespace Ixvevo.WsdDiscovery.Facades {
                     {
                         if (resp != null && resp.StatusCode == 200)
                         {
-                            envelope.Envelope soap1 = await DeserializeResponseEnvelope(resp);
+                            envelope.Envelope respEnvelope = await DeserializeResponseEnvelope(resp);
                             // A reply without a metadata body is not treated as an error; the
                             // method still returns true.
-                            if ((soap1.body.MetadataType != null) && (soap1.body.MetadataType.MetadataSection != null))
+                            if ((respEnvelope.body.MetadataType != null) && (respEnvelope.body.MetadataType.MetadataSection != null))
                             {
-                                foreach (MetadataSection dlist in soap1.body.MetadataType.MetadataSection)
+                                foreach (MetadataSection section in respEnvelope.body.MetadataType.MetadataSection)
                                 {
                                     // Only the first item of each section is parsed, after turning
                                     // it back into UTF-8 text.
-                                    if (dlist.Item != null && dlist.Item.Length > 0)
+                                    if (section.Item != null && section.Item.Length > 0)
                                     {
                                         // An exception here only ends this section, so the other
                                         // sections are still read and the ones before it keep
                                         // their values.
                                         try
                                         {
-                                            byte[] data = Encoding.UTF8.GetBytes(dlist.Item[0].ToString());
+                                            byte[] data = Encoding.UTF8.GetBytes(section.Item[0].ToString());
                                             using (var ms = new MemoryStream(data))
                                             {
-                                                if (dlist.Dialect == "http://schemas.xmlsoap.org/ws/2006/02/devprof/ThisDevice")
+                                                if (section.Dialect == "http://schemas.xmlsoap.org/ws/2006/02/devprof/ThisDevice")
                                                 {
                                                     XmlSerializer serializer = new XmlSerializer(typeof(ThisDeviceType));
                                                     ThisDeviceType tag = serializer.Deserialize(ms) as ThisDeviceType;
@@ -181,7 +181,7 @@ namespace Ixvevo.WsdDiscovery.Facades {
                                                         FriendlyName = string.Format(tag.FriendlyName[0].Value);
                                                     }
                                                 }
-                                                else if (dlist.Dialect == "http://schemas.xmlsoap.org/ws/2006/02/devprof/ThisModel")
+                                                else if (section.Dialect == "http://schemas.xmlsoap.org/ws/2006/02/devprof/ThisModel")
                                                 {
                                                     XmlSerializer serializer = new XmlSerializer(typeof(ThisModelType));
                                                     ThisModelType tm = serializer.Deserialize(ms) as ThisModelType;
@@ -194,7 +194,7 @@ namespace Ixvevo.WsdDiscovery.Facades {
                                                         ProductNumber = tm.ModelNumber;
                                                     }
                                                 }
-                                                else if (dlist.Dialect == "http://schemas.xmlsoap.org/ws/2006/02/devprof/Relationship")
+                                                else if (section.Dialect == "http://schemas.xmlsoap.org/ws/2006/02/devprof/Relationship")
                                                 {
                                                     XmlSerializer serializer = new XmlSerializer(typeof(Relationship));
                                                     Relationship relns = serializer.Deserialize(ms) as Relationship;
@@ -206,10 +206,10 @@ namespace Ixvevo.WsdDiscovery.Facades {
                                                         {
                                                             data = Encoding.UTF8.GetBytes(item.ToString());
 
-                                                            using (var ms1 = new MemoryStream(data))
+                                                            using (var serviceStream = new MemoryStream(data))
                                                             {
-                                                                XmlSerializer serializer1 = new XmlSerializer(typeof(HostServiceType));
-                                                                HostServiceType serviceType = serializer1.Deserialize(ms1) as HostServiceType;
+                                                                XmlSerializer serviceSerializer = new XmlSerializer(typeof(HostServiceType));
+                                                                HostServiceType serviceType = serviceSerializer.Deserialize(serviceStream) as HostServiceType;
 
                                                                 if (serviceType != null && serviceType.EndpointReference != null && serviceType.EndpointReference.Length > 0)
                                                                 {
