@@ -43,17 +43,17 @@ namespace Ixvevo.WsdDiscovery.Facades
                 XmlSerializer serializer = new XmlSerializer(typeof(Envelope));
                 // UTF8Encoding(false) leaves out the byte-order mark.
                 XmlWriterSettings settings = new XmlWriterSettings { Encoding = new UTF8Encoding(false) };
-                using (MemoryStream msTmp = new MemoryStream())
+                using (MemoryStream ms = new MemoryStream())
                 {
-                    using (XmlWriter w = XmlWriter.Create(msTmp, settings))
+                    using (XmlWriter w = XmlWriter.Create(ms, settings))
                     {
                         serializer.Serialize(w, env, Serns);
                         w.Flush();
                     }
-                    msTmp.Seek(0, SeekOrigin.Begin);
+                    ms.Seek(0, SeekOrigin.Begin);
 
                     TextWriter tw = server.GetOutputStream(IPAddress.Parse(WsdDiscoveryHostName), "3702");
-                    byte[] data = msTmp.ToArray();
+                    byte[] data = ms.ToArray();
                     if (tw != null)
                     {
                         await tw.WriteAsync(Encoding.Default.GetChars(data));
