@@ -122,17 +122,17 @@ namespace Ixvevo.WsdDiscovery.Facades
                         {
                             if (respEnvelope.body.ProbeMatchesType != null)
                             {
-                                var device = respEnvelope.body.ProbeMatchesType.ProbeMatch;
-                                if (device != null && device.Length > 0)
+                                var probeMatches = respEnvelope.body.ProbeMatchesType.ProbeMatch;
+                                if (probeMatches != null && probeMatches.Length > 0)
                                 {
-                                    WsdDiscoveredDevice declaredHpDevice = new WsdDiscoveredDevice();
+                                    WsdDiscoveredDevice foundDevice = new WsdDiscoveredDevice();
                                     // Only the first match is used, and it is returned only if
                                     // Initialize succeeds. Unlike the multicast path, the
                                     // manufacturer is not checked here.
-                                    if (await declaredHpDevice.Initialize(device[0], ApiHelper))
+                                    if (await foundDevice.Initialize(probeMatches[0], ApiHelper))
                                     {
-                                        LoggerUtil.LogInfo("Printer found by IP : {0}" + declaredHpDevice.Address);
-                                        return declaredHpDevice;
+                                        LoggerUtil.LogInfo("Printer found by IP : {0}" + foundDevice.Address);
+                                        return foundDevice;
                                     }
                                 }
                             }
@@ -295,22 +295,22 @@ namespace Ixvevo.WsdDiscovery.Facades
                     IPAddress remoteIp = args.RemoteAddress;
 
                     LoggerUtil.LogInfo($"Got a SOAP response from {remoteIp}");
-                    WsdDiscoveredDevice lambdaDevice = new WsdDiscoveredDevice();
-                    if (await lambdaDevice.Initialize(strm, ApiHelper) &&
-                        (lambdaDevice.Manufacturer == "HP" || lambdaDevice.Manufacturer == "Hewlett-Packard"))
+                    WsdDiscoveredDevice device = new WsdDiscoveredDevice();
+                    if (await device.Initialize(strm, ApiHelper) &&
+                        (device.Manufacturer == "HP" || device.Manufacturer == "Hewlett-Packard"))
                     {
-                        LoggerUtil.LogInfo("Found - " + lambdaDevice.Name);
+                        LoggerUtil.LogInfo("Found - " + device.Name);
                         if (Received != null)
                         {
 
-                            var e = new WsdDiscoveryReceivedEventArgs { Device = lambdaDevice };
+                            var e = new WsdDiscoveryReceivedEventArgs { Device = device };
                             Received.Invoke(this, e);
 
                         }
                     }
                     else
                     {
-                        LoggerUtil.LogInfo("Manufacturer " + lambdaDevice.Manufacturer + " not supported.");
+                        LoggerUtil.LogInfo("Manufacturer " + device.Manufacturer + " not supported.");
                     }
                 }
 
