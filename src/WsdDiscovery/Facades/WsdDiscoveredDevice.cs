@@ -86,7 +86,7 @@ namespace Ixvevo.WsdDiscovery.Facades
                         Id = pmt[0].EndpointReference.Address.Value;
                         // The metadata fetch is only a fallback when the reply has no usable
                         // VendorExtension.
-                        bool bRT = pmt[0].Any != null && GetVendorExtensionData((XElement[])pmt[0].Any);
+                        bool bRT = pmt[0].Any != null && GetVendorExtensionData(pmt[0].Any);
 
                         if (!bRT)
                         {
@@ -102,7 +102,7 @@ namespace Ixvevo.WsdDiscovery.Facades
                     if (rmt != null)
                     {
                         Id = rmt.EndpointReference.Address.Value;
-                        bool bRT = rmt.Any != null && GetVendorExtensionData((XElement[])rmt.Any);
+                        bool bRT = rmt.Any != null && GetVendorExtensionData(rmt.Any);
 
                         if (!bRT)
                         {
@@ -136,7 +136,7 @@ namespace Ixvevo.WsdDiscovery.Facades
             ApiHelper = apiHelper;
             Id = probematch.EndpointReference.Address.Value;
             bool bRT = (probematch.Any != null && GetVendorExtensionData(
-                (XElement[])probematch.Any));
+                probematch.Any));
 
             if (!bRT)
             {

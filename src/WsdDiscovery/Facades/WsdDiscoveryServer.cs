@@ -267,7 +267,7 @@ namespace Ixvevo.WsdDiscovery.Facades
                 }
                 _timerList.Add(timer);
 
-                Started?.Invoke(this, (EventArgs)null);
+                Started?.Invoke(this, null);
 
                 bRet = true;
             }
