@@ -32,11 +32,10 @@ namespace Ixvevo.WsdDiscovery.Facades
         {
             // The socket gets a factory rather than a client, so it can create a fresh UdpClient
             // facade whenever it needs one.
-            var retval = new IXVEVO.WsdDiscovery.Facades.DatagramSocket(() =>
+            return new IXVEVO.WsdDiscovery.Facades.DatagramSocket(() =>
             {
                 return new IXVEVO.WsdDiscovery.Facades.UdpClientFacade();
             });
-            return retval;
         }
 
         public IWsdTimer CreateTimer()

@@ -226,8 +226,7 @@ namespace Ixvevo.WsdDiscovery.Facades
                     using (var stream = new MemoryStream(Encoding.UTF8.GetBytes(anyElements[0].ToString())))
                     {
                         XmlSerializer xmserializer = new XmlSerializer(typeof(VendorExtension));
-                        var rdr1 = xmserializer.Deserialize(stream);
-                        VendorExtension ext = rdr1 as VendorExtension;
+                        VendorExtension ext = xmserializer.Deserialize(stream) as VendorExtension;
                         if (ext != null)
                         {
                             Services = ext.Services;

@@ -65,15 +65,13 @@ namespace Ixvevo.WsdDiscovery.Facades
                     var env = CreateProbe();
                     env.body.ProbeType.Types = WsdSearchType;
 
-                    var ret = await Start(hostName, env, timeout);
-                    bRet = ret && bRet;
+                    bRet = await Start(hostName, env, timeout) && bRet;
                 }
             }
 
             if (Stopped != null)
             {
-                var args = new WsdDiscoveryReceivedEventArgs { Device = null };
-                Stopped.Invoke(this, args);
+                Stopped.Invoke(this, new WsdDiscoveryReceivedEventArgs { Device = null });
             }
             return bRet;
         }
@@ -253,8 +251,7 @@ namespace Ixvevo.WsdDiscovery.Facades
                         _timerList.RemoveAt(0);
                         if (_timerList.Count == 0 && Stopped != null)
                         {
-                            var e = new WsdDiscoveryReceivedEventArgs { Device = null };
-                            Stopped.Invoke(this, e);
+                            Stopped.Invoke(this, new WsdDiscoveryReceivedEventArgs { Device = null });
                         }
                     }
 
@@ -303,8 +300,7 @@ namespace Ixvevo.WsdDiscovery.Facades
                         if (Received != null)
                         {
 
-                            var e = new WsdDiscoveryReceivedEventArgs { Device = device };
-                            Received.Invoke(this, e);
+                            Received.Invoke(this, new WsdDiscoveryReceivedEventArgs { Device = device });
 
                         }
                     }
@@ -331,7 +327,7 @@ namespace Ixvevo.WsdDiscovery.Facades
         {
             LoggerUtil.LogInfo("WsdDiscoveryServer::CreateProbe");
 
-            var envelope = new Envelope
+            return new Envelope
             {
                 header = new Header
                 {
@@ -344,8 +340,6 @@ namespace Ixvevo.WsdDiscovery.Facades
                     ProbeType = new ProbeType()
                 }
             };
-
-            return envelope;
         }
 
         /// <summary>
@@ -355,7 +349,7 @@ namespace Ixvevo.WsdDiscovery.Facades
         private static Envelope CreateResolve(string struuid)
         {
             LoggerUtil.LogInfo("WsdDiscoveryServer::CreateResolve");
-            var envelope = new Envelope
+            return new Envelope
             {
                 header = new Header
                 {
@@ -377,8 +371,6 @@ namespace Ixvevo.WsdDiscovery.Facades
                     }
                 }
             };
-
-            return envelope;
         }
 
     }

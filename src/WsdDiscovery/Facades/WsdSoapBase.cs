@@ -133,8 +133,7 @@ namespace Ixvevo.WsdDiscovery.Facades
                 XmlSerializer serializer = new XmlSerializer(typeof(Envelope));
                 using (MemoryStream ms = new MemoryStream(await resp.Content.ReadAsByteArrayAsync()))
                 {
-                    Envelope envResp = (Envelope)serializer.Deserialize(ms);
-                    return envResp;
+                    return (Envelope)serializer.Deserialize(ms);
                 }
             }
             catch (Exception ex)
