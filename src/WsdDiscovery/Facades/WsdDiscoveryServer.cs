@@ -65,15 +65,13 @@ namespace Ixvevo.WsdDiscovery.Facades
                     var env = CreateProbe();
                     env.body.ProbeType.Types = WsdSearchType;
 
-                    var ret = await Start(hostName, env, timeout);
-                    bRet = ret && bRet;
+                    bRet = await Start(hostName, env, timeout) && bRet;
                 }
             }
 
             if (Stopped != null)
             {
-                var args = new WsdDiscoveryReceivedEventArgs { Device = null };
-                Stopped.Invoke(this, args);
+                Stopped.Invoke(this, new WsdDiscoveryReceivedEventArgs { Device = null });
             }
             return bRet;
         }
@@ -122,17 +120,17 @@ namespace Ixvevo.WsdDiscovery.Facades
                         {
                             if (respEnvelope.body.ProbeMatchesType != null)
                             {
-                                var device = respEnvelope.body.ProbeMatchesType.ProbeMatch;
-                                if (device != null && device.Length > 0)
+                                var probeMatches = respEnvelope.body.ProbeMatchesType.ProbeMatch;
+                                if (probeMatches != null && probeMatches.Length > 0)
                                 {
-                                    WsdDiscoveredDevice declaredHpDevice = new WsdDiscoveredDevice();
+                                    WsdDiscoveredDevice foundDevice = new WsdDiscoveredDevice();
                                     // Only the first match is used, and it is returned only if
                                     // Initialize succeeds. Unlike the multicast path, the
                                     // manufacturer is not checked here.
-                                    if (await declaredHpDevice.Initialize(device[0], ApiHelper))
+                                    if (await foundDevice.Initialize(probeMatches[0], ApiHelper))
                                     {
-                                        LoggerUtil.LogInfo("Printer found by IP : {0}" + declaredHpDevice.Address);
-                                        return declaredHpDevice;
+                                        LoggerUtil.LogInfo("Printer found by IP : {0}" + foundDevice.Address);
+                                        return foundDevice;
                                     }
                                 }
                             }
@@ -253,8 +251,7 @@ namespace Ixvevo.WsdDiscovery.Facades
                         _timerList.RemoveAt(0);
                         if (_timerList.Count == 0 && Stopped != null)
                         {
-                            var e = new WsdDiscoveryReceivedEventArgs { Device = null };
-                            Stopped.Invoke(this, e);
+                            Stopped.Invoke(this, new WsdDiscoveryReceivedEventArgs { Device = null });
                         }
                     }
 
@@ -267,7 +264,7 @@ namespace Ixvevo.WsdDiscovery.Facades
                 }
                 _timerList.Add(timer);
 
-                Started?.Invoke(this, (EventArgs)null);
+                Started?.Invoke(this, null);
 
                 bRet = true;
             }
@@ -295,22 +292,21 @@ namespace Ixvevo.WsdDiscovery.Facades
                     IPAddress remoteIp = args.RemoteAddress;
 
                     LoggerUtil.LogInfo($"Got a SOAP response from {remoteIp}");
-                    WsdDiscoveredDevice lambdaDevice = new WsdDiscoveredDevice();
-                    if (await lambdaDevice.Initialize(strm, ApiHelper) &&
-                        (lambdaDevice.Manufacturer == "HP" || lambdaDevice.Manufacturer == "Hewlett-Packard"))
+                    WsdDiscoveredDevice device = new WsdDiscoveredDevice();
+                    if (await device.Initialize(strm, ApiHelper) &&
+                        (device.Manufacturer == "HP" || device.Manufacturer == "Hewlett-Packard"))
                     {
-                        LoggerUtil.LogInfo("Found - " + lambdaDevice.Name);
+                        LoggerUtil.LogInfo("Found - " + device.Name);
                         if (Received != null)
                         {
 
-                            var e = new WsdDiscoveryReceivedEventArgs { Device = lambdaDevice };
-                            Received.Invoke(this, e);
+                            Received.Invoke(this, new WsdDiscoveryReceivedEventArgs { Device = device });
 
                         }
                     }
                     else
                     {
-                        LoggerUtil.LogInfo("Manufacturer " + lambdaDevice.Manufacturer + " not supported.");
+                        LoggerUtil.LogInfo("Manufacturer " + device.Manufacturer + " not supported.");
                     }
                 }
 
@@ -331,7 +327,7 @@ namespace Ixvevo.WsdDiscovery.Facades
         {
             LoggerUtil.LogInfo("WsdDiscoveryServer::CreateProbe");
 
-            var envelope = new Envelope
+            return new Envelope
             {
                 header = new Header
                 {
@@ -344,8 +340,6 @@ namespace Ixvevo.WsdDiscovery.Facades
                     ProbeType = new ProbeType()
                 }
             };
-
-            return envelope;
         }
 
         /// <summary>
@@ -355,7 +349,7 @@ namespace Ixvevo.WsdDiscovery.Facades
         private static Envelope CreateResolve(string struuid)
         {
             LoggerUtil.LogInfo("WsdDiscoveryServer::CreateResolve");
-            var envelope = new Envelope
+            return new Envelope
             {
                 header = new Header
                 {
@@ -377,8 +371,6 @@ namespace Ixvevo.WsdDiscovery.Facades
                     }
                 }
             };
-
-            return envelope;
         }
 
     }
