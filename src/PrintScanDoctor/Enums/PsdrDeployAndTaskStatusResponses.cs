@@ -41,7 +41,7 @@ namespace Ixvevo.PrintScanDoctor.Enums
 
             // An HResult of 5 is treated as access denied; every other code falls through to the
             // generic internal error text.
-            if (e.HResult == 5)
+            if (e.HResult == HRException.E5_ACCESSDENIED)
             {
                 Result = PsdrDeployMonitorBinariesResult.AccessDenied;
                 Message = "Access denied. Only HP signed apps are allowed to access PSDr NT Service and Extension.";
@@ -164,7 +164,7 @@ namespace Ixvevo.PrintScanDoctor.Enums
         {
             Ixvevo.PrintScanDoctor.Issues.Utils.LoggerUtil.LogException(e);
 
-            if (e.HResult == 5)
+            if (e.HResult == HRException.E5_ACCESSDENIED)
             {
                 Result = PsdrHPSATaskStatusResult.AccessDenied;
                 Message = "Access denied. Only HP signed apps are allowed to access PSDr NT Service and Extension.";

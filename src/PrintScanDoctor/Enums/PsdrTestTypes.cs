@@ -162,20 +162,20 @@ namespace Ixvevo.PrintScanDoctor.Enums
             LoggerUtil.LogEntry();            
             LoggerUtil.LogException(e);
             // The HResult checks run in order and the first match wins. The service's
-            // invalid-printer code is tested before the raw values 1722 and 5, and anything
+            // invalid-printer code is tested before the codes 1722 and 5, and anything
             // unmatched becomes InternalError with a generic error string.
             if (PsdrServiceErrors.InvalidPrinterName == e.HResult)
             {
                 Result = DiagnoseResult.InvalidPrintQueueName;
                 Message = "Invalid print queue name provided";
             }
-            else if (e.HResult == 1722)
+            else if (e.HResult == HRException.E1722_RPCSERVERUNAVAILABLE)
             {
                 Result = DiagnoseResult.DesktopExtensionNotRunning;
                 Message =
                     "Desktop extension is not running because either process launch API failed or UAC prompt was not answered within 30 seconds";
             }
-            else if (e.HResult == 5)
+            else if (e.HResult == HRException.E5_ACCESSDENIED)
             {
                 Result = DiagnoseResult.AccessDenied;
                 Message = "Access denied. Only HP signed apps are allowed to access PSDr NT Service and Extension.";
@@ -607,12 +607,12 @@ namespace Ixvevo.PrintScanDoctor.Enums
                 Result = PsdrInstallResult.DeviceDiscoveryFailed;
                 Message = "WSD function discovery failed";
             }
-            else if(e.HResult == 1722)
+            else if(e.HResult == HRException.E1722_RPCSERVERUNAVAILABLE)
             {
                 Result = PsdrInstallResult.DesktopExtensionNotRunning;
                 Message = "Desktop extension is not running because either process launch API failed or UAC prompt was not answered within 30 seconds";
             }
-            else if(5 == e.HResult)
+            else if(HRException.E5_ACCESSDENIED == e.HResult)
             {
                 Result = PsdrInstallResult.AccessDenied;
                 Message = "Access denied. Only HP signed apps are allowed to access PSDr NT Service and Extension.";
@@ -802,12 +802,12 @@ namespace Ixvevo.PrintScanDoctor.Enums
             {
                 Result = PsdrNetworkCategoryResult.WirelessNetworkNotConnected;
             }
-            else if(5 == e.HResult)
+            else if(HRException.E5_ACCESSDENIED == e.HResult)
             {
                 Result = PsdrNetworkCategoryResult.AccessDenied;
                 Message = "Access denied.";
             }
-            else if(e.HResult == 1722)
+            else if(e.HResult == HRException.E1722_RPCSERVERUNAVAILABLE)
             {
                 Result = PsdrNetworkCategoryResult.DesktopExtensionNotRunning;
                 Message = "Desktop extension is not running because either process launch API failed or UAC prompt was not answered within 30 seconds";
