@@ -114,7 +114,7 @@ namespace Ixvevo.PrintScanDoctor.Helpers
 
             // Integer division truncates to whole seconds, so 1999 ms reports "1" and anything
             // under a second reports "0".
-            string timeElapsedString = GetTimeElapsedString((long)watch.ElapsedMilliseconds/1000);
+            string timeElapsedString = GetTimeElapsedString(watch.ElapsedMilliseconds/1000);
             uacHandlingTime = 0;
 
             return timeElapsedString;
@@ -227,9 +227,7 @@ namespace Ixvevo.PrintScanDoctor.Helpers
 
         internal static bool EnsurePsdrServiceIsRunningInElevatedMode()
         {
-            bool result = true;
-
-            return result;
+            return true;
         }
 
         private static string GetProcessorArchitecture()
