@@ -115,7 +115,7 @@ namespace Ixvevo.PrintScanDoctor.Enums
             Result = PsdrUnregisterMonitorResult.InternalError;
             Message = "";
         }
-        private void _UpdatePsdrRegisterMonitorResponse(Exception e)
+        private void _UpdatePsdrUnregisterMonitorResponse(Exception e)
         {
             LoggerUtil.LogException(e);
             if (HRException.E5_ACCESSDENIED == e.HResult)
@@ -153,12 +153,12 @@ namespace Ixvevo.PrintScanDoctor.Enums
                 // flattened order wins. All of them are logged.
                 foreach (Exception ie in (ex as System.AggregateException).Flatten().InnerExceptions)
                 {
-                    _UpdatePsdrRegisterMonitorResponse(ie);
+                    _UpdatePsdrUnregisterMonitorResponse(ie);
                 }
             }
             else
             {
-                _UpdatePsdrRegisterMonitorResponse(ex);
+                _UpdatePsdrUnregisterMonitorResponse(ex);
             }
         }
         internal void UpdateResponse(PsdrUnregisterMonitorResult result, string message = "")
@@ -200,7 +200,7 @@ namespace Ixvevo.PrintScanDoctor.Enums
             Message = "";
             TaskProperties = new PSDrTaskProperties();
         }
-        private void _UpdatePsdrRegisterMonitorResponse(Exception e)
+        private void _UpdatePsdrGetTaskPropertiesResponse(Exception e)
         {
             LoggerUtil.LogException(e);
             if (HRException.E5_ACCESSDENIED == e.HResult)
@@ -233,12 +233,12 @@ namespace Ixvevo.PrintScanDoctor.Enums
                 // wins. An empty aggregate leaves the constructor defaults in place.
                 foreach (Exception ie in (ex as System.AggregateException).Flatten().InnerExceptions)
                 {
-                    _UpdatePsdrRegisterMonitorResponse(ie);
+                    _UpdatePsdrGetTaskPropertiesResponse(ie);
                 }
             }
             else
             {
-                _UpdatePsdrRegisterMonitorResponse(ex);
+                _UpdatePsdrGetTaskPropertiesResponse(ex);
             }
         }
         internal void UpdateResponse(PsdrGetTaskPropertiesResult result, string message = "")
@@ -281,7 +281,7 @@ namespace Ixvevo.PrintScanDoctor.Enums
             Result = PsdrCreateOrUpdateTaskResult.InternalError;
             Message = "";
         }
-        private void _UpdatePsdrUpdateMonitorResponse(Exception e)
+        private void _UpdatePsdrCreateOrUpdateTaskResponse(Exception e)
         {
             LoggerUtil.LogException(e);
             if (HRException.E5_ACCESSDENIED == e.HResult)
@@ -319,12 +319,12 @@ namespace Ixvevo.PrintScanDoctor.Enums
                 // wins. TaskName is never touched on this path.
                 foreach (Exception ie in (ex as System.AggregateException).Flatten().InnerExceptions)
                 {
-                    _UpdatePsdrUpdateMonitorResponse(ie);
+                    _UpdatePsdrCreateOrUpdateTaskResponse(ie);
                 }
             }
             else
             {
-                _UpdatePsdrUpdateMonitorResponse(ex);
+                _UpdatePsdrCreateOrUpdateTaskResponse(ex);
             }
         }
         internal void UpdateResponse(string taskName, PsdrCreateOrUpdateTaskResult result, string message = "")
