@@ -617,9 +617,9 @@ namespace Ixvevo.PrintScanDoctor
         public bool IsRoamQueueInstalled()
         {
             LoggerUtil.LogEntry();
-            string driverVersion;
+            string roamQueueName;
             // The out value is the roam queue name and is discarded here.
-            var result = PrintQueueHelper.IsRoamQueueInstalled(out driverVersion);
+            var result = PrintQueueHelper.IsRoamQueueInstalled(out roamQueueName);
             LoggerUtil.LogExit();
             return result;
         }
