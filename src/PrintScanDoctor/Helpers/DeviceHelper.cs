@@ -149,13 +149,13 @@ namespace Ixvevo.PrintScanDoctor.Helpers
                 try
                 {
                     var stringData = await HttpUtil.UsbBulkReadAsync(currenctUsbDevice);
-                    var serialNumber1 = CommonUtil.StringSlice(stringData, "<dd:SerialNumber>", "</dd:SerialNumber>");
-                    var productNumber1 = CommonUtil.StringSlice(stringData, "<dd:ProductNumber>", "</dd:ProductNumber>");
+                    var serialNumber = CommonUtil.StringSlice(stringData, "<dd:SerialNumber>", "</dd:SerialNumber>");
+                    var productNumber = CommonUtil.StringSlice(stringData, "<dd:ProductNumber>", "</dd:ProductNumber>");
                     // The pair is built only when the read and both slices complete without
                     // throwing, so a failure at either step leaves devInfo null.
-                    devInfo = Tuple.Create(serialNumber1, productNumber1);
-                    LoggerUtil.LogInfo("serialNumber  " + serialNumber1);
-                    LoggerUtil.LogInfo("productNumber  " + productNumber1);
+                    devInfo = Tuple.Create(serialNumber, productNumber);
+                    LoggerUtil.LogInfo("serialNumber  " + serialNumber);
+                    LoggerUtil.LogInfo("productNumber  " + productNumber);
                 }
                 catch (Exception ex)
                 {
@@ -179,7 +179,7 @@ namespace Ixvevo.PrintScanDoctor.Helpers
         {
             LoggerUtil.LogEntry();
 
-            string devName = "Detected USB Printers:\r\n";
+            string usbPrintersLog = "Detected USB Printers:\r\n";
             int devIndex = 0;
             // Reassigned for every device inside the loop. Starting as an empty pair keeps it
             // non-null.
@@ -205,19 +205,19 @@ namespace Ixvevo.PrintScanDoctor.Helpers
                         Connection = DeviceConnection.Usb
                     });
                     
-                    devName += $"\r\n\t=====> USB Device # {++devIndex}\r\n";
-                    devName += "\t=====> ModelName = " + usbDevice.ModelName + "\r\n";
-                    devName += "\t=====> SerialNumber = " + devInfo.Item1 + "\r\n";
-                    devName += "\t=====> ProductNumber = " + devInfo.Item2 + "\r\n";
+                    usbPrintersLog += $"\r\n\t=====> USB Device # {++devIndex}\r\n";
+                    usbPrintersLog += "\t=====> ModelName = " + usbDevice.ModelName + "\r\n";
+                    usbPrintersLog += "\t=====> SerialNumber = " + devInfo.Item1 + "\r\n";
+                    usbPrintersLog += "\t=====> ProductNumber = " + devInfo.Item2 + "\r\n";
                     // VID and PID are logged in hexadecimal, so a value of 1008 shows as 3F0.
-                    devName += "\t=====> VID = " + usbDevice.VendorId.ToString("X") + "\r\n";
-                    devName += "\t=====> PID = " + usbDevice.ProductId.ToString("X") + "\r\n";
-                    devName += "\t=====> DeviceInstanceID = " + usbDevice.ContainerId + "\r\n";
+                    usbPrintersLog += "\t=====> VID = " + usbDevice.VendorId.ToString("X") + "\r\n";
+                    usbPrintersLog += "\t=====> PID = " + usbDevice.ProductId.ToString("X") + "\r\n";
+                    usbPrintersLog += "\t=====> DeviceInstanceID = " + usbDevice.ContainerId + "\r\n";
                 }
             }
 
             // Log Detected Printers
-            LoggerUtil.LogMultiLineInfo(devName);
+            LoggerUtil.LogMultiLineInfo(usbPrintersLog);
             LoggerUtil.LogExit();
 
             return hpDeviceList;
