@@ -415,7 +415,7 @@ namespace Ixvevo.PrintScanDoctor.Helpers
         private static bool ParseUpdateLockStateElement(XElement xelement)
         {
             LoggerUtil.LogEntry();
-            bool flag = false;
+            bool isFirmwareUpdateSupported = false;
             try
             {
                 if (xelement != null)
@@ -438,7 +438,7 @@ namespace Ixvevo.PrintScanDoctor.Helpers
                                 LoggerUtil.LogInfo("UpdateLockState element is present in LEDM xml.");
                                 if (value.ToLower().Equals("off"))
                                 {
-                                    flag = true;
+                                    isFirmwareUpdateSupported = true;
                                 }
                             }
                             else
@@ -446,7 +446,7 @@ namespace Ixvevo.PrintScanDoctor.Helpers
                                 // A WebFWUpdate node without UpdateLockState counts as supported;
                                 // only an explicit value other than "off" (case-insensitive) makes
                                 // the result false.
-                                flag = true;
+                                isFirmwareUpdateSupported = true;
                                 LoggerUtil.LogInfo("UpdateLockState element does not exist in LEDM xml. Hence considering as firmware "
                                     + "update supported.");
                             }
@@ -458,8 +458,8 @@ namespace Ixvevo.PrintScanDoctor.Helpers
             {
                 LoggerUtil.LogException(exception);
             }
-            LoggerUtil.LogExit($"isFirmwareUpdateSupported={flag}");
-            return flag;
+            LoggerUtil.LogExit($"isFirmwareUpdateSupported={isFirmwareUpdateSupported}");
+            return isFirmwareUpdateSupported;
         }
 
         /// <summary>
