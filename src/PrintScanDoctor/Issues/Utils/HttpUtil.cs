@@ -726,8 +726,7 @@ namespace Ixvevo.PrintScanDoctor.Issues.Utils
                 if (pos == size - 1)
                 {
                     LoggerUtil.LogInfo("Iterated :" + cnt + " Times");
-                    string s1 = new string(buffer);
-                    LoggerUtil.LogInfo("String Read : " + s1);
+                    LoggerUtil.LogInfo("String Read : " + new string(buffer));
                     throw new Exception("ReadHttpResponseHeaders(): reached limit of header character buffer");
                 }
                 buffer[pos] = (char)readSize;
@@ -1012,9 +1011,9 @@ namespace Ixvevo.PrintScanDoctor.Issues.Utils
                 pos++;
                 if (pos == buffer.Length - 1)
                 {
-                    string s1 = new string(buffer);
+                    string bufferText = new string(buffer);
                     Task.Delay(100).Wait();
-                    if (true == System.Text.RegularExpressions.Regex.IsMatch(s1, @"\0"))
+                    if (true == System.Text.RegularExpressions.Regex.IsMatch(bufferText, @"\0"))
                     {
                         LoggerUtil.LogInfo("string with only '\0'.");
                         pos = 0;
@@ -1023,7 +1022,7 @@ namespace Ixvevo.PrintScanDoctor.Issues.Utils
                     else
                     {
                         LoggerUtil.LogError("ReadChunkSize(): reached limit of character buffer");
-                        LoggerUtil.LogInfo("String Read : " + s1);
+                        LoggerUtil.LogInfo("String Read : " + bufferText);
                         throw new Exception("ReadChunkSize():: reached limit of character buffer");
                     }
                 }
