@@ -79,21 +79,21 @@ namespace Ixvevo.PrintScanDoctor.Issues.Utils
             // it. Throws if the text is not a JSON object or if validation fails.
             LoggerUtil.LogEntry("CreateOrUpdate task JSON request: " + taskInfo);
 
-            JObject oJObject = JObject.Parse(taskInfo);
+            JObject taskJson = JObject.Parse(taskInfo);
 
             try
             {
                 // The ?? keeps any value the caller supplied. Defaults apply only when the key is
                 // absent.
-                oJObject["taskFolderHierarchy"] = oJObject["taskFolderHierarchy"] ?? "HP\\HP Print Scan Doctor";
-                oJObject["principalLogonType"] = oJObject["principalLogonType"] ?? 4;
+                taskJson["taskFolderHierarchy"] = taskJson["taskFolderHierarchy"] ?? "HP\\HP Print Scan Doctor";
+                taskJson["principalLogonType"] = taskJson["principalLogonType"] ?? 4;
 
                 // Built from the already defaulted folder, so it always matches the folder sent. A
                 // missing taskName is not caught here; it is caught by ValidateStringParameters
                 // just below.
-                oJObject["taskUri"] = oJObject["taskFolderHierarchy"] + "\\" + oJObject["taskName"];
+                taskJson["taskUri"] = taskJson["taskFolderHierarchy"] + "\\" + taskJson["taskName"];
                 // Always overwritten, even if the caller supplied a group.
-                oJObject["groupId"] = "BUILTIN\\Users";
+                taskJson["groupId"] = "BUILTIN\\Users";
             }
             catch (Exception ex)
             {
@@ -102,10 +102,10 @@ namespace Ixvevo.PrintScanDoctor.Issues.Utils
 
             // Validation runs after the defaults so the defaulted keys are never reported as
             // missing. Its exceptions are not caught here and reach the caller.
-            ValidateStringParameters(oJObject);
-            ValidateVariantBoolParameters(oJObject);
+            ValidateStringParameters(taskJson);
+            ValidateVariantBoolParameters(taskJson);
 
-            taskInfo = oJObject.ToString();
+            taskInfo = taskJson.ToString();
 
             LoggerUtil.LogExit("Updated JSON request with mandatory keys: " + taskInfo);
 
@@ -681,13 +681,13 @@ namespace Ixvevo.PrintScanDoctor.Issues.Utils
                 json["HPPSDrFolderHierarchy"] = (HPSASysOSBitness.Contains("x64") ? "C:\\Program Files (x86)\\HP\\HP Support Framework\\Modules\\PSDR" : "C:\\Program Files\\HP\\HP Support Framework\\Modules\\PSDR");
             }
             
-            string taskInfoJsonList = json.ToString(); ;
+            string deployInfoJson = json.ToString(); ;
             
             try
             {
                 Task.Run(async () =>
                 {
-                    return await Bridge.Client.SDKs.PsdrSDK.PsdrHelper.DeployMonitorBinaries(taskInfoJsonList);
+                    return await Bridge.Client.SDKs.PsdrSDK.PsdrHelper.DeployMonitorBinaries(deployInfoJson);
 
                 }).Wait();
             }
@@ -948,12 +948,12 @@ namespace Ixvevo.PrintScanDoctor.Issues.Utils
 
                 taskProperties.Wait();
 
-                JObject JObject = taskProperties.Result;
+                JObject properties = taskProperties.Result;
 
-                response.TaskProperties.LastRunTime = JObject.Value<string>("LastRunTime");
+                response.TaskProperties.LastRunTime = properties.Value<string>("LastRunTime");
                 // The helper key is TaskRegisteredTime, stored as RegisteredDateTime. Its format
                 // is what GetNumberOfDaysElapsed parses.
-                response.TaskProperties.RegisteredDateTime = JObject.Value<string>("TaskRegisteredTime");
+                response.TaskProperties.RegisteredDateTime = properties.Value<string>("TaskRegisteredTime");
 
             }
             catch (Exception ex)
