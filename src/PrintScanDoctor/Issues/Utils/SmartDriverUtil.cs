@@ -229,7 +229,6 @@ namespace Ixvevo.PrintScanDoctor.Issues.Utils
             {
                 Windows.Web.Http.HttpRequestMessage requestMsg = new Windows.Web.Http.HttpRequestMessage(Windows.Web.Http.HttpMethod.Get, resourceAddress);
                 httpClient = GetHttpClient(saveFileLocation);
-                string contentString = "";
 
                
                 Windows.Web.Http.HttpResponseMessage httpResponseMessage = await httpClient.SendRequestAsync(requestMsg, Windows.Web.Http.HttpCompletionOption.ResponseHeadersRead);
@@ -240,8 +239,7 @@ namespace Ixvevo.PrintScanDoctor.Issues.Utils
                     LoggerUtil.LogInfo("**** Successfully got the result from " + httpResponseMessage.Source.ToString());
                     if (string.IsNullOrWhiteSpace(saveFileLocation))
                     {
-                        contentString = await httpResponseMessage.Content.ReadAsStringAsync();
-                        contents = contentString;
+                        contents = await httpResponseMessage.Content.ReadAsStringAsync();
                     }
                     else
                     {
@@ -255,8 +253,7 @@ namespace Ixvevo.PrintScanDoctor.Issues.Utils
                 }
                 else
                 {
-                    Exception exception = new Exception("ResponseHeadersRead failed");
-                    throw exception;
+                    throw new Exception("ResponseHeadersRead failed");
                 }
 
                 return contents;

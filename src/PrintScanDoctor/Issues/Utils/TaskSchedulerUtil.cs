@@ -275,8 +275,7 @@ namespace Ixvevo.PrintScanDoctor.Issues.Utils
             {
                 // Depends on the process working directory at registration time. The task keeps
                 // this absolute path afterwards.
-                string execActionpath = Directory.GetCurrentDirectory() + "\\HPPSDrPrinterHealthMonitor.exe";
-                commonJson["execActionPath"] = execActionpath;
+                commonJson["execActionPath"] = Directory.GetCurrentDirectory() + "\\HPPSDrPrinterHealthMonitor.exe";
 
             }
             else

@@ -352,11 +352,10 @@ namespace Ixvevo.PrintScanDoctor.Issues.Utils
                     diagnoseResultListTemp.InsertRange(0, diagnoseResultList);
 
                     //Remove DriverCheck failure from consideration as we don't have a Fix action OEM flow for DriverCheck Fix failure
-                    List<PsdrTestResponse> responses = diagnoseResultListTemp;
                     // Only the first DriverCheck entry is removed; a second DriverCheck response
                     // in the list would still be checked. The removal happens on the copy, so the
                     // shared list keeps its DriverCheck entries.
-                    responses.Remove(responses.Find(eachResponse =>  eachResponse.Id == TestId.DriverCheck));
+                    diagnoseResultListTemp.Remove(diagnoseResultListTemp.Find(eachResponse =>  eachResponse.Id == TestId.DriverCheck));
 
                     diagnoseResultListTemp.Add(response);
                     isAnyTestFails = diagnoseResultListTemp.Any(eachResponse => ((eachResponse.DiagnoseInfo.Result != DiagnoseResult.NoProblemFound && eachResponse.DiagnoseInfo.Result != default(DiagnoseResult))
@@ -1352,8 +1351,7 @@ namespace Ixvevo.PrintScanDoctor.Issues.Utils
         #region Telemetry Methods
         internal static Stopwatch StartTimer()
         {
-            Stopwatch watch = Stopwatch.StartNew();
-            return watch;
+            return Stopwatch.StartNew();
         }
 
         internal static string StopTimerAndGetTimeElapsed(Stopwatch watch)
