@@ -225,7 +225,7 @@ namespace Ixvevo.PrintScanDoctor.Issues.Utils
             Windows.Web.Http.HttpClient httpClient = null;
 
             Uri resourceAddress = ReplaceFtpToHttps(Url);
-            async Task<string> adm()
+            async Task<string> DownloadAsync()
             {
                 Windows.Web.Http.HttpRequestMessage requestMsg = new Windows.Web.Http.HttpRequestMessage(Windows.Web.Http.HttpMethod.Get, resourceAddress);
                 httpClient = GetHttpClient(saveFileLocation);
@@ -261,7 +261,7 @@ namespace Ixvevo.PrintScanDoctor.Issues.Utils
 
             try
             {
-                Task<string> task = Task.Run(adm);
+                Task<string> task = Task.Run(DownloadAsync);
                 task.Wait();
                 contents = task.Result;
             }
