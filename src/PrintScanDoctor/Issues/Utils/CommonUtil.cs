@@ -188,16 +188,16 @@ namespace Ixvevo.PrintScanDoctor.Issues.Utils
                     string queueId = ReadDeviceInfoPropertyStringValue(device, "System.Devices.DeviceInstanceId");
                     string queueContainerId = ReadDeviceInfoPropertyStringValue(device, "System.Devices.ContainerId");
                     string valueString = ReadDeviceInfoPropertyStringValue(device, "System.ItemNameDisplay");
-                    string dname = ReadDeviceInfoPropertyStringValue(device, "System.DeviceInterface.PrinterDriverName");
-                    string pname = ReadDeviceInfoPropertyStringValue(device, "System.DeviceInterface.PrinterPortName");
+                    string driverName = ReadDeviceInfoPropertyStringValue(device, "System.DeviceInterface.PrinterDriverName");
+                    string portName = ReadDeviceInfoPropertyStringValue(device, "System.DeviceInterface.PrinterPortName");
 
                     qlist.Add(new PrintQueue()
                     {
                         QueueInstanceId = queueId,
                         QueueContainerId = queueContainerId,
                         QueueName = valueString,
-                        DriverName = dname,
-                        PortName = pname,
+                        DriverName = driverName,
+                        PortName = portName,
                         IsDefault = device.IsDefault
                     });
                 }
@@ -814,11 +814,11 @@ namespace Ixvevo.PrintScanDoctor.Issues.Utils
             // The lambda assigns result, and Wait() blocks the calling thread until the bridge
             // call finishes. Errors come out as AggregateException to the callers, which catch
             // them.
-            Task executeTestPS = Task.Run( async() =>
+            Task readTask = Task.Run( async() =>
             {
                 result = await Bridge.Client.SDKs.PsdrSDK.PsdrHelper.GetWMIPropertyValue(propertyValue, wmiQuery);
             });
-            executeTestPS.Wait();
+            readTask.Wait();
             LoggerUtil.LogExit("result="+result);
             return result;
         }
