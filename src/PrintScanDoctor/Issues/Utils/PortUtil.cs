@@ -189,18 +189,18 @@ namespace Ixvevo.PrintScanDoctor.Issues.Utils
                     //for CC or EWS ports, the format is DeviceName [DeviceHostName]
                     if (friendlyName.Contains("("))
                     {
-                        char[] charTrimmer = new[] { '(', ')' };
+                        char[] charSeparators = new[] { '(', ')' };
                         // For "Name(Detail)" the text between the parentheses is kept, e.g. "A(B
                         // 1.0)" gives "B 1.0"; the part before '(' is dropped.
-                        friendlyName = friendlyName.Split(charTrimmer)[1].Trim();
+                        friendlyName = friendlyName.Split(charSeparators)[1].Trim();
                     }
                     else if (friendlyName.Contains("["))
                     {
-                        char[] charTrimmer = new[] { '[', ']' };
+                        char[] charSeparators = new[] { '[', ']' };
 
                         // For "Name [Host]" only the part before '[' is kept, so "Printer [host1]"
                         // gives "Printer".
-                        friendlyName = friendlyName.Split(charTrimmer)[0].Trim();
+                        friendlyName = friendlyName.Split(charSeparators)[0].Trim();
                     }
                 }
             }
@@ -318,12 +318,12 @@ namespace Ixvevo.PrintScanDoctor.Issues.Utils
                 containerID = RegistryUtil.GetRegistryValue("HKEY_LOCAL_MACHINE\\SYSTEM\\CurrentControlSet\\Enum\\SWD\\PRINTENUM\\" + portName, "ContainerID");
 
                 //only container id
-                char[] charTrimmer = new[] { '{', '}' };
+                char[] charSeparators = new[] { '{', '}' };
 
                 // The registry value looks like "{guid}"; splitting on braces gives "", "guid",
                 // "", so index 1 is the bare id. A value with no braces throws here and the catch
                 // returns empty.
-                containerID = containerID.Split(charTrimmer)[1];
+                containerID = containerID.Split(charSeparators)[1];
             }
             catch (Exception ex)
             {
@@ -421,8 +421,8 @@ namespace Ixvevo.PrintScanDoctor.Issues.Utils
                 }
                 else
                 {
-                    char[] charTrimmer = new[] { '/', ':' };
-                    ipAddress = ipData.Split(charTrimmer)[3];
+                    char[] charSeparators = new[] { '/', ':' };
+                    ipAddress = ipData.Split(charSeparators)[3];
                 }
             }
             catch (Exception ex)
