@@ -275,11 +275,11 @@ namespace Ixvevo.PrintScanDoctor.Issues.Utils
                     // entry whose id contains it is matched, which can return several nodes.
                     var matchingDeviceValue = "*" + device.VidPidString + "*";
 
-                    var result = GetDeviceStatusList(matchingDeviceValue, "usb", out List<DeviceStatusInfo> printerClassDeviceStatus);
+                    var result = GetDeviceStatusList(matchingDeviceValue, "usb", out List<DeviceStatusInfo> usbClassDeviceStatus);
 
                     if (result != (int) ResultCode.Failed)
                     {
-                        if (IsDeviceDisabled(printerClassDeviceStatus))
+                        if (IsDeviceDisabled(usbClassDeviceStatus))
                         {
                             devNodeCurrentStatus = DeviceStatus.Disabled;
                             status = EnableDeviceNode(matchingDeviceValue, "usb");
