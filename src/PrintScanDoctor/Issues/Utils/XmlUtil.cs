@@ -408,15 +408,15 @@ namespace Ixvevo.PrintScanDoctor.Issues.Utils
                 XElement profiles = ReadXmlData(xmlUri);
                 if (profiles != null)
                 {
-                    IEnumerable<XElement> ipProtocols = from el in profiles.Elements(io + Constants.NETWORK_PROFILE)
+                    IEnumerable<XElement> networkProfiles = from el in profiles.Elements(io + Constants.NETWORK_PROFILE)
                                                         select el;
-                    if (ipProtocols != null)
+                    if (networkProfiles != null)
                     {
                         ipList = new List<string>();
-                        foreach (XElement ipProtocol in ipProtocols)
+                        foreach (XElement networkProfile in networkProfiles)
                         {
-                            ReadIpFromProfileElement(ipProtocol, ipList, ipv4);
-                            ReadIpFromProfileElement(ipProtocol, ipList, ipv6);
+                            ReadIpFromProfileElement(networkProfile, ipList, ipv4);
+                            ReadIpFromProfileElement(networkProfile, ipList, ipv6);
                         }
                     }
                 }
@@ -465,10 +465,10 @@ namespace Ixvevo.PrintScanDoctor.Issues.Utils
                 var status = xElement.Descendants(io + ipType + Constants.NETWORK).Descendants(dd + ipType).FirstOrDefault().Value;
                 if ("enabled" == status)
                 {
-                    IEnumerable<XElement> ipProtocol = from el in xElement.Elements(io + ipType + Constants.NETWORK)
+                    IEnumerable<XElement> ipNetworks = from el in xElement.Elements(io + ipType + Constants.NETWORK)
                                                        select el;
-                    ipList.Add(ipProtocol.Descendants(dd + Constants.IP_ADDRESS).FirstOrDefault().Value);
-                    LoggerUtil.LogInfo($"Retrieved IP from profile element is, ipAddress={ipProtocol}");
+                    ipList.Add(ipNetworks.Descendants(dd + Constants.IP_ADDRESS).FirstOrDefault().Value);
+                    LoggerUtil.LogInfo($"Retrieved IP from profile element is, ipAddress={ipNetworks}");
                 }
             }
             catch (Exception ex)
