@@ -68,11 +68,11 @@ namespace Ixvevo.PrintScanDoctor.Issues.Print
                 {
                     // Example detail: " (Result: Current Port [USB001] Matching Port [])" when no
                     // match was found; an empty match always counts as a mismatch.
-                    string unixPrinterSnmpDisabled = Messages.ProblemMessages[DetectedProblemId.PortMismatchDetected] + 
+                    string problemMessage = Messages.ProblemMessages[DetectedProblemId.PortMismatchDetected] + 
                         " (Result: Current Port [" + currentPortName + "] Matching Port [" + matchingPortName + "])";
 
                     // Update diagnose result
-                    UpdateDiagnoseResultInfo(DetectedProblemId.PortMismatchDetected, unixPrinterSnmpDisabled);
+                    UpdateDiagnoseResultInfo(DetectedProblemId.PortMismatchDetected, problemMessage);
 
                     // Store port mismatch information
                     diagnosticsData.PrintSubSystem.foundPortMismatch = "true";

@@ -72,11 +72,11 @@ namespace Ixvevo.PrintScanDoctor.Issues.Print
                 {
                     // Same port check as PortMismatchIssue, also kept here so that Fix can
                     // reassign the port.
-                    string unixPrinterSnmpDisabled = Messages.ProblemMessages[DetectedProblemId.PortMismatchDetected] +
+                    string problemMessage = Messages.ProblemMessages[DetectedProblemId.PortMismatchDetected] +
                         " (Result: Current Port [" + currentPortName + "] Matching Port [" + matchingPortName + "])";
 
                     // Update diagnose result
-                    UpdateDiagnoseResultInfo(DetectedProblemId.PortMismatchDetected, unixPrinterSnmpDisabled);
+                    UpdateDiagnoseResultInfo(DetectedProblemId.PortMismatchDetected, problemMessage);
 
                     // Store port mismatch information
                     diagnosticsData.PrintSubSystem.foundPortMismatch = "true";
@@ -188,13 +188,13 @@ namespace Ixvevo.PrintScanDoctor.Issues.Print
                 // If a port mismatch is found, update the port to the matching port
                 if (foundPortMismatch && !string.IsNullOrEmpty(matchingPortName))
                 {
-                    bool result1 = PortUtil.SetPrinterPort(currentPrintQueue, matchingPortName);
+                    bool portSetResult = PortUtil.SetPrinterPort(currentPrintQueue, matchingPortName);
 
                     diagnosticsData.UpdatePortData(matchingPortName);
 
-                    UpdateFixResultInfo(result1, DetectedProblemId.PortMismatchDetected, FixActionId.AssignMatchingPrinterPort);
+                    UpdateFixResultInfo(portSetResult, DetectedProblemId.PortMismatchDetected, FixActionId.AssignMatchingPrinterPort);
 
-                    diagnosticsData.finalPrintSubSystem.foundPortMismatch = (!result1).ToString().ToLower();
+                    diagnosticsData.finalPrintSubSystem.foundPortMismatch = (!portSetResult).ToString().ToLower();
                 }
 
                 // If the printer is set to offline status, attempt to bring it back online
