@@ -134,13 +134,13 @@ namespace Ixvevo.PrintScanDoctor.Issues.Print
         {
             // Loop through all the bits 0-30 and see if they are set
             // Ignore values not in our list
-            int powTemp = 0;
+            int bitMask = 0;
             for (int powCounter = 0; powCounter < 31; powCounter++)
             {
-                powTemp = 1 << powCounter;
-                if ((status & powTemp) > 0)
+                bitMask = 1 << powCounter;
+                if ((status & bitMask) > 0)
                 {
-                    UpdatePrinterStatus(powTemp);
+                    UpdatePrinterStatus(bitMask);
                 }
             }
         }
