@@ -76,12 +76,12 @@ namespace Ixvevo.PrintScanDoctor.Issues.Shared
                 PrintQueueData = CommonUtil.GetDeviceContainerProperties(printQueueName);
                 if (PrintQueueData != null)
                 {
-                    ulong installState = 0;
+                    ulong spoolerStateBefore = 0;
 
                     // Ensures the spooler is running before queue info is read, recording its
                     // state before that attempt; the final state is read back afterwards.
-                    ServiceUtil.EnsureSpoolerRunning(out installState);
-                    PrintSubSystem.spoolerState = WinServiceState.GetServiceStateName(installState);
+                    ServiceUtil.EnsureSpoolerRunning(out spoolerStateBefore);
+                    PrintSubSystem.spoolerState = WinServiceState.GetServiceStateName(spoolerStateBefore);
                     finalPrintSubSystem.spoolerState = WinServiceState.GetServiceStateName(ServiceUtil.GetServiceStatus("Spooler"));
 
                     PrintQueueInfo printQueueInfo = PrintUtil.GetPrintQueueInfo(printQueueName);                    
