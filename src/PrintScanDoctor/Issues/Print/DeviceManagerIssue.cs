@@ -1,3 +1,4 @@
+using Ixvevo.PrintScanDoctor.Common;
 using Ixvevo.PrintScanDoctor.Enums;
 using Ixvevo.PrintScanDoctor.Issues.Shared;
 using Ixvevo.PrintScanDoctor.Issues.Utils;
@@ -100,7 +101,7 @@ namespace Ixvevo.PrintScanDoctor.Issues.Print
 
                     // Retry and get device status in case of unknown result
                     // Usually this issue found when UpdateStatus api fails with configmg error
-                    if (status == 2)
+                    if (status == (int)ResultCode.Failed)
                     {
                         // A status of 2 is the unknown result; one retry replaces both the status
                         // and the list.
@@ -108,7 +109,7 @@ namespace Ixvevo.PrintScanDoctor.Issues.Print
                     }
 
                     // Update device manager status in diagnostics information
-                    if (status != 2)
+                    if (status != (int)ResultCode.Failed)
                     {
                         // Findings are recorded only when the status is known; an unknown status
                         // leaves the result as it was.
@@ -129,7 +130,7 @@ namespace Ixvevo.PrintScanDoctor.Issues.Print
 
                         // Get Device Status List for Device Usb port type
                         int status = DeviceUtil.GetDeviceStatusList(usbInstanceId, "usb", out usbClassDeviceStatus);
-                        if (status != 2)
+                        if (status != (int)ResultCode.Failed)
                         {
                             UpdateDeviceManagerDiagnoseInformation(usbClassDeviceStatus);
                             if (usbClassDeviceStatus != null)
@@ -216,7 +217,7 @@ namespace Ixvevo.PrintScanDoctor.Issues.Print
             int result = DeviceUtil.EnableDeviceResponseList(devId, devClass, out enableDeviceResponse);
 
             // Update fix information based on the response
-            if (result != 2 && enableDeviceResponse != null)
+            if (result != (int)ResultCode.Failed && enableDeviceResponse != null)
             {
                 // A response map with no entries records nothing, so no fix entry is added.
                 int responseCount = enableDeviceResponse.Count;
@@ -228,7 +229,7 @@ namespace Ixvevo.PrintScanDoctor.Issues.Print
                     UpdateFixResultInfo(false, DetectedProblemId.DeviceInstanceIsDisabled, FixActionId.DeviceEnable);
                 }
                 // Update fix information if devices were enabled
-                else if ((result == 0 || result == 1) && responseCount > 0)
+                else if ((result == (int)ResultCode.Pass || result == (int)ResultCode.UnknownFailure) && responseCount > 0)
                 {
                     UpdateFixResultInfo(true, DetectedProblemId.DeviceInstanceIsDisabled, FixActionId.DeviceEnable);
                 }
