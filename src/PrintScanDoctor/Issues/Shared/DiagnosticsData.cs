@@ -192,7 +192,7 @@ namespace Ixvevo.PrintScanDoctor.Issues.Shared
             }
             catch (Exception ex)
             {
-                if (ex.HResult == 1722 || (ex is AggregateException && ex.GetBaseException().HResult == 1722))
+                if (ex.HResult == HRException.E1722_RPCSERVERUNAVAILABLE || (ex is AggregateException && ex.GetBaseException().HResult == HRException.E1722_RPCSERVERUNAVAILABLE))
                 {
                     diagnosticDataException = ex;
                 }
