@@ -66,7 +66,7 @@ namespace Ixvevo.PrintScanDoctor.Issues
             {
                 // Success is judged from the live status just queried: the problem and action are
                 // recorded as fixed only when the service now reports state 4.
-                UpdateFixResultInfo((4ul == spoolerServiceState), DetectedProblemId.SpoolerNotRunning, FixActionId.StartSpoolerService);
+                UpdateFixResultInfo((ServiceUtil.ServiceRunning == spoolerServiceState), DetectedProblemId.SpoolerNotRunning, FixActionId.StartSpoolerService);
             }
         }
         protected virtual void EnsureDeviceNodeisEnabled(DiagnosticsData diagnosticsData)

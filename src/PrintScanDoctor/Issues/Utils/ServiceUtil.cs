@@ -10,7 +10,7 @@ namespace Ixvevo.PrintScanDoctor.Issues.Utils
     internal static class ServiceUtil
     {
         private const string SpoolerServiceName = "Spooler";
-        private const ulong ServiceRunning = 4;
+        internal const ulong ServiceRunning = 4;
 
         internal static ulong GetServiceStatus(string serviceName)
         {
