@@ -1,8 +1,7 @@
 namespace Ixvevo.PrintScanDoctor.Common
 {
     /// <summary>
-    /// The "resultStatus" of the device service's status and enable replies. Failed is 2:
-    /// DeviceManagerIssue compares the same results with the literals 0, 1 (usable) and 2 (failed).
+    /// The "resultStatus" of the device service's status and enable replies.
     /// </summary>
     internal enum ResultCode
     {
